@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Abstractions;
+using System.Threading.Tasks;
+using Autofac;
+using Peldera.Infra;
+using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
+using Peldera.SourceResolver.Infrastructure;
+using Peldera.SourceResolver.Infrastructure.ProjectContextConfiguration;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
+using Peldera.SourceResolver.Interfaces.DependenciesResolution;
+using Peldera.SourceResolver.PackageManagersDomain;
+using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
+using Peldera.SourceResolver.PackageManagersDomain.Extensions;
+using Peldera.SourceResolver.PackageManagersDomain.Models;
+using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
+
+namespace Peldera.SourceResolver.DependenciesResolution;
+
+public sealed class DependencyResolvingService : IDependencyResolvingService
+{
+    private readonly IProjectContext _context;
+    private readonly IExtendedLogger _logger;
+    private readonly IComponentContext _componentContext;
+    private readonly IFileSystem _fileSystem;
+    private readonly IScanArguments _scanArguments;
+    private readonly ISourceResolverConfiguration _sourceResolverConfiguration;
+    private readonly IDependencyResolutionService _dependencyResolutionService;
+
+    public DependencyResolvingService(IProjectContextProvider projectContextProvider,
+        IExtendedLogger logger,
+        IComponentContext componentContext,
+        IScanArgumentsProvider scanArgumentsProvider,
+        IFileSystem fileSystem,
+        ISourceResolverConfiguration sourceResolverConfiguration, IDependencyResolutionService dependencyResolutionService)
+    {
+        _logger = logger;
+        _componentContext = componentContext;
+        _fileSystem = fileSystem;
+        _sourceResolverConfiguration = sourceResolverConfiguration;
+        _dependencyResolutionService = dependencyResolutionService;
+        _context = projectContextProvider.GetProjectContext();
+        _scanArguments = scanArgumentsProvider.GetScanArguments();
+    }
+
+    public async Task<PackageManagerResolutionResults> ResolveDependenciesConfig(ManifestResolvingConfiguration config)
+    {
+        // The test filter is a plain substring match on the relative path, so any path containing
+        // "test" in any case, such as "contest/pom.xml", is skipped when IgnoreTestDependencies is
+        // set. Explicitly ignored manifests are skipped regardless of that flag.
+        if (config.IsIgnored || (config.ManifestFileRelativePath.Contains("test", StringComparison.CurrentCultureIgnoreCase) && _scanArguments.IgnoreTestDependencies))
+        {
+            // Skipped manifests still produce one result with status FiltersDependencies, so every
+            // manifest shows up in the output with a reason.
+            return new PackageManagerResolutionResults(GetUserExcludedResult(config).ToArray());
+        }
+
+        var packageManagerResolutionResults = await ResolveDependenciesForFile(config, _context.ProjectPath);
+
+        return new PackageManagerResolutionResults(packageManagerResolutionResults);
+    }
+
+    private IDependencyResolver? GetMatchingDependencyResolver(ManifestResolvingConfiguration config)
+    {
+        // The resolver is looked up by the name in ResolveOptions.DependencyResolver. If Autofac
+        // has no registration under that name, ResolveNamed throws rather than returning null, and
+        // the catch below reports that as Failure, not as a missing environment.
+        return _componentContext.ResolveNamed<IDependencyResolver>(config.ResolveOptions.DependencyResolver);
+    }
+
+    private async Task<IEnumerable<DependencyResolutionResult>> ResolveDependenciesForFile(ManifestResolvingConfiguration config, string baseDirectory)
+    {
+        Ensure.NotNull(nameof(config), config);
+        Ensure.NotNullOrWhitespace(nameof(baseDirectory), baseDirectory);
+        // These checks sit outside the try block, so a null config or a missing project directory
+        // throws to the caller instead of becoming a Failure result.
+        Ensure.That("Directory doesn't exist", _fileSystem.Directory.Exists(baseDirectory));
+        try
+        {
+            var dependencyResolver = GetMatchingDependencyResolver(config);
+            if (dependencyResolver == null)
+            {
+                return GetPmNotAvailableResult(config).ToArray();
+            }
+
+            // The government cloud check runs only after a resolver is found. A missing tool
+            // therefore reports its MissingEnvironment status even in that environment.
+            if (_sourceResolverConfiguration.IsFedrampEnvironment)
+            {
+                var executionEnvironment = config.ResolveOptions.ExecutionEnvironment;
+                // The property pattern also guards against a null ExecutionEnvironment: a null
+                // environment does not match, and resolution goes ahead.
+                if (executionEnvironment is {IsAllowedInFedRamp: false})
+                {
+                    _logger.PackageManagerIncompatibleResolutionEnvironment(
+                        config.ResolveOptions.ExecutionEnvironment.Env,
+                        config.ManifestFileRelativePath);
+
+                    // This result is built through the shared resolution service, not as an ad hoc
+                    // result object, so it carries whatever EndDependencyResolution adds.
+                    return EndDependencyResolutionIfEnvironmentIsNotFedRampCompatible(config);
+                }
+            }
+
+            return await dependencyResolver.ResolveDependencies(baseDirectory,
+                config.ManifestFileRelativePath,
+                config.ResolveOptions);
+        }
+        catch (Exception e)
+        {
+            _logger.Error($"ResolveDependenciesForFile Failed for ResolveDependencies on {config.ManifestFileRelativePath}", e);
+            return GetFailedResult(config, e).ToArray();
+        }
+    }
+
+    private IEnumerable<DependencyResolutionResult> EndDependencyResolutionIfEnvironmentIsNotFedRampCompatible(
+        ManifestResolvingConfiguration config)
+    {
+        // Reset must come first. The service holds state between manifests, and the setters below
+        // overwrite only the file, module type and status.
+        _dependencyResolutionService.ResetDependencyResolution();
+        _dependencyResolutionService.SetPackageManagerFile(config.ManifestFileRelativePath);
+        _dependencyResolutionService.SetResolvingModuleType(AbsentResolverTypeToModuleType(config.ResolveOptions.DependencyType));
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FedrampUnsupportedEnvironment);
+        return _dependencyResolutionService.EndDependencyResolution(null, null).ToArray();
+    }
+
+    private DependencyResolutionResult GetUserExcludedResult(ManifestResolvingConfiguration config)
+    {
+        return new DependencyResolutionResult(null)
+        {
+            PackageManagerFile = config.ManifestFileRelativePath,
+            DependencyResolverStatus = DependencyResolverStatus.FiltersDependencies,
+            ResolvingModuleType = AbsentResolverTypeToModuleType(config.ResolveOptions.DependencyType)
+        };
+    }
+
+    private DependencyResolutionResult GetPmNotAvailableResult(ManifestResolvingConfiguration config)
+    {
+        return new DependencyResolutionResult(null)
+        {
+            PackageManagerFile = config.ManifestFileRelativePath,
+            ResolvingModuleType = AbsentResolverTypeToModuleType(config.ResolveOptions.DependencyType),
+            DependencyResolverStatus = AbsentResolverTypeToStatus(config.ResolveOptions.DependencyType)
+        };
+    }
+
+    private DependencyResolutionResult GetFailedResult(ManifestResolvingConfiguration config, Exception exception)
+    {
+        return new DependencyResolutionResult(null)
+        {
+            ResolvingModuleType = AbsentResolverTypeToModuleType(config.ResolveOptions.DependencyType),
+            DependencyResolverStatus = DependencyResolverStatus.Failure,
+            PackageManagerFile = config.ManifestFileRelativePath,
+            Message = exception.Message
+        };
+    }
+
+    /// <summary>
+    /// Maps a dependency type to the status reported when no resolver is available for it. Types
+    /// with no dedicated status, including Pub and Unknown, fall back to Failure.
+    /// </summary>
+    private static DependencyResolverStatus AbsentResolverTypeToStatus(DependencyType type)
+    {
+        return type switch
+        {
+            DependencyType.Cocoapods => DependencyResolverStatus.MissingEnvironmentCocoa,
+            DependencyType.Gradle => DependencyResolverStatus.MissingEnvironmentGradle,
+            DependencyType.GoLang => DependencyResolverStatus.MissingEnvironmentGolang,
+            DependencyType.Maven => DependencyResolverStatus.MissingEnvironmentMaven,
+            DependencyType.Npm => DependencyResolverStatus.MissingEnvironmentNpm,
+            DependencyType.Nuget => DependencyResolverStatus.MissingEnvironmentNuget,
+            DependencyType.Pip => DependencyResolverStatus.MissingEnvironmentPip,
+            DependencyType.Bower => DependencyResolverStatus.MissingEnvironmentBower,
+            DependencyType.Composer => DependencyResolverStatus.MissingEnvironmentComposer,
+            DependencyType.Cpan => DependencyResolverStatus.MissingEnvironmentCpanm,
+            DependencyType.Ivy => DependencyResolverStatus.MissingEnvironmentIvy,
+            DependencyType.Poetry => DependencyResolverStatus.MissingEnvironmentPoetry,
+            DependencyType.RubyGems => DependencyResolverStatus.MissingEnvironmentRubygems,
+            DependencyType.Sbt => DependencyResolverStatus.MissingEnvironmentSbt,
+            DependencyType.Yarn => DependencyResolverStatus.MissingEnvironmentYarn,
+            DependencyType.Carthage => DependencyResolverStatus.MissingEnvironmentCarthage,
+            DependencyType.SwiftPm => DependencyResolverStatus.MissingEnvironmentSwift,
+            DependencyType.Unknown => DependencyResolverStatus.Failure,
+            _ => DependencyResolverStatus.Failure
+        };
+    }
+
+    /// <summary>
+    /// Pub has a module type here but no entry in the status map above, so a missing Pub resolver
+    /// reports module PUB with status Failure.
+    /// </summary>
+    private static ResolvingModuleType AbsentResolverTypeToModuleType(DependencyType type)
+    {
+        return type switch
+        {
+            DependencyType.Cocoapods => ResolvingModuleType.COCOAPODS,
+            DependencyType.Gradle => ResolvingModuleType.GRADLE,
+            DependencyType.GoLang => ResolvingModuleType.GOLANG,
+            DependencyType.Maven => ResolvingModuleType.MAVEN,
+            DependencyType.Npm => ResolvingModuleType.NPM,
+            DependencyType.Nuget => ResolvingModuleType.NUGET,
+            DependencyType.Pip => ResolvingModuleType.PIP,
+            DependencyType.Bower => ResolvingModuleType.BOWER,
+            DependencyType.Composer => ResolvingModuleType.COMPOSER,
+            DependencyType.Cpan => ResolvingModuleType.CPAN,
+            DependencyType.Ivy => ResolvingModuleType.IVY,
+            DependencyType.Poetry => ResolvingModuleType.POETRY,
+            DependencyType.Pub => ResolvingModuleType.PUB,
+            DependencyType.RubyGems => ResolvingModuleType.RUBYGEMS,
+            DependencyType.Sbt => ResolvingModuleType.SBT,
+            DependencyType.Yarn => ResolvingModuleType.YARN,
+            DependencyType.Carthage => ResolvingModuleType.CARTHAGE,
+            DependencyType.SwiftPm => ResolvingModuleType.SWIFTPM,
+            DependencyType.Unknown => ResolvingModuleType.UNKNOWN,
+            _ => ResolvingModuleType.UNKNOWN
+        };
+    }
+}
