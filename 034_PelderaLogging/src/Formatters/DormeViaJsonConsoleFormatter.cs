@@ -1,0 +1,39 @@
+using System.Text.Json;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Logging.Console;
+using Microsoft.Extensions.Options;
+
+namespace Peldera.Logging.Formatters;
+
+/// <summary>
+/// Writes one JSON object per line with timestamp, level, category, message and exception.
+/// </summary>
+public class DormeViaJsonConsoleFormatter : ConsoleFormatter
+{
+    private readonly DormeViaFormatterOptions _options;
+
+    public DormeViaJsonConsoleFormatter(IOptions<DormeViaFormatterOptions> options) : base("dormevia-json")
+    {
+        _options = options.Value;
+    }
+
+    public override void Write<TState>(in LogEntry<TState> logEntry, IExternalScopeProvider? scopeProvider, TextWriter textWriter)
+    {
+        var message = logEntry.Formatter(logEntry.State, logEntry.Exception);
+        if (!_options.WriteMetrics && message.StartsWith("[METRIC]", StringComparison.Ordinal))
+        {
+            return;
+        }
+
+        var line = JsonSerializer.Serialize(new
+        {
+            timestamp = DateTime.UtcNow.ToString("O"),
+            level = logEntry.LogLevel.ToString(),
+            category = logEntry.Category,
+            message,
+            exception = logEntry.Exception?.ToString()
+        });
+        textWriter.WriteLine(line);
+    }
+}
