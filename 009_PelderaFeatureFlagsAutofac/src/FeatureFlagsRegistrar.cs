@@ -14,7 +14,7 @@ public class FeatureFlagsRegistrar : Module
         builder.RegisterType<FeatureFlagsEvaluationContextProvider>().As<IFeatureFlagsEvaluationContextProvider>().SingleInstance();
         var featureFlagsConfiguration = builder.RegisterConfiguration<IFeatureFlagsConfiguration>();
         // Any strategy other than CxFf falls back to the Split modules.
-        if (featureFlagsConfiguration.FeatureFlagStrategy == FeatureFlagStrategy.CxFf)
+        if (featureFlagsConfiguration.FeatureFlagStrategy == FeatureFlagStrategy.Belvelio)
         {
             builder.RegisterModule<CxFeatureFlagsRegistrar>();
             return;

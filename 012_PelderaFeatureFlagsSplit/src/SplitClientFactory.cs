@@ -58,7 +58,7 @@ namespace Peldera.FeatureFlags.Split
                     {
                         // The counter is never reset, so a later initialization after Dispose
                         // carries on from the old count.
-                        if(_numberOfAttempts == Convert.ToInt32(_featureFlagsConfiguration.FeatureFlagsInitializationRetries) + 1)
+                        if(_numberOfAttempts == Convert.ToInt32(_featureFlagsConfiguration.FeatureFlagsInitializationRetries))
                         {
                             _extendedLogger.Error($"Failure initialize split.io after {_numberOfAttempts} {GetTryWord(_numberOfAttempts)}", exception, null);
                         }
@@ -93,7 +93,7 @@ namespace Peldera.FeatureFlags.Split
             // Remote mode returns early unless the key is "localhost" in any letter case. That
             // key, or a non-remote strategy, switches to local-file mode, which needs the file
             // below.
-            if (_featureFlagsConfiguration.FeatureFlagStrategy == FeatureFlagStrategy.Remote && !_featureFlagsConfiguration.FeatureFlagsApiKey.Equals(LocalhostModeApiKey, StringComparison.OrdinalIgnoreCase)) return options;
+            if (_featureFlagsConfiguration.FeatureFlagStrategy == FeatureFlagStrategy.Splitio && !_featureFlagsConfiguration.FeatureFlagsApiKey.Equals(LocalhostModeApiKey, StringComparison.OrdinalIgnoreCase)) return options;
             
             Ensure.NotNullOrEmpty(nameof(_featureFlagsConfiguration.FeatureFlagsLocalFileLocation), _featureFlagsConfiguration.FeatureFlagsLocalFileLocation!);
             

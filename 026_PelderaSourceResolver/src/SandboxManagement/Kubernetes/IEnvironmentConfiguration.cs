@@ -149,7 +149,7 @@ namespace Peldera.SourceResolver.SandboxManagement.Kubernetes
         [ConfigurationOptions(AllowDefault = true, DefaultValue = null)]
         string FeatureFlagsLocalFileLocation { get; }
 
-        [ConfigurationOptions(AllowDefault = true, DefaultValue = FeatureFlagStrategy.OpenFeature)]
+        [ConfigurationOptions(AllowDefault = true, DefaultValue = FeatureFlagStrategy.Splitio)]
         FeatureFlagStrategy FeatureFlagStrategy { get; }
 
         /// <summary>

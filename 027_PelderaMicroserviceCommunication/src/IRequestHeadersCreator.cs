@@ -1,0 +1,6 @@
+namespace Peldera.MicroserviceCommunication;
+
+public interface IRequestHeadersCreator
+{
+    IDictionary<string, string>? CreateAllHeaders();
+}
