@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution.Container;
 using Peldera.SourceResolver.CommandExecution.Container.ContainerManagement;
-using Peldera.SourceResolver.CommandExecution.Container.Kubernetes;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.EmbeddedResources;

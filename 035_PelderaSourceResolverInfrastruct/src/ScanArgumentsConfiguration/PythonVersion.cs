@@ -1,0 +1,7 @@
+namespace Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+
+public enum PythonVersion
+{
+    Python2,
+    Python3
+}

@@ -1,0 +1,6 @@
+namespace Peldera.SourceResolver.CommandExecution;
+
+public interface ICommandExecutor
+{
+    Task<CommandResult> ExecuteCommand(CommandRequest request, CommandExecutionTimeout? timeout = null);
+}
