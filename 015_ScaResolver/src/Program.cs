@@ -372,7 +372,7 @@ public static class Program
 			// The wording follows the count. For example, one breaking policy gives "Policy
 			// violated!" and two give "Policies violated!".
 			string policyWord = ((policies.Count > 1) ? "policies" : "policy");
-			_logger.Warning(RestSharp.Extensions.StringExtensions.ToPascalCase(policyWord, CultureInfo.InvariantCulture) + " violated! Scan indicates your project is violating defined " + policyWord + " with breaking build");
+			_logger.Warning(CultureInfo.InvariantCulture.TextInfo.ToTitleCase(policyWord) + " violated! Scan indicates your project is violating defined " + policyWord + " with breaking build");
 			foreach (PolicyDto policy in policies)
 			{
 				_logger.Warning(policy.Name + " violated!");
@@ -637,7 +637,7 @@ public static class Program
 		_scaResolverVersionInfo.LogToolVersion(_logger);
 		// At log levels above Info, the argument dump is skipped. The version info is already
 		// loaded at this point.
-		if (options.LogLevel.ToLogLevel() > LogLevel.Info)
+		if (options.LogLevel.ToLogLevel() > Microsoft.Extensions.Logging.LogLevel.Information)
 		{
 			return;
 		}

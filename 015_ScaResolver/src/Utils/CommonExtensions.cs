@@ -1,4 +1,3 @@
-using Peldera.SourceResolver.Infrastructure.Logger;
 using Microsoft.Extensions.Logging;
 
 namespace ScaResolver.Utils;
@@ -15,6 +14,12 @@ public static class CommonExtensions
     /// </summary>
     public static T? Or<T>(this T? value, T? replacement, T? defaultValue = default) => 
         value is null || Equals(value, defaultValue) ? replacement : value;
+
+    /// <summary>
+    /// An empty sequence counts as unset, as a list flag that is not given parses to one.
+    /// </summary>
+    public static IEnumerable<T> OrIfEmpty<T>(this IEnumerable<T>? value, IEnumerable<T> replacement) =>
+        value is null || !value.Any() ? replacement : value;
 
     public static string ThrowIfNull(this string? argument, string argumentName) =>
         argument ?? throw new ArgumentException($"\"{argumentName}\" is not configured (-h for help)");

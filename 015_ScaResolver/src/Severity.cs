@@ -1,0 +1,13 @@
+namespace ScaResolver;
+
+/// <summary>
+/// Vulnerability severities, lowest first.
+/// </summary>
+public enum Severity
+{
+    Info,
+    Low,
+    Medium,
+    High,
+    Critical
+}

@@ -1,0 +1,6 @@
+namespace ScaResolver.Utils;
+
+public interface IFileSystem
+{
+    IEnumerable<string> EnumerateFiles(string path, string searchPattern);
+}

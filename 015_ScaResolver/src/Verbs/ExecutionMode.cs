@@ -1,0 +1,8 @@
+namespace ScaResolver.Verbs;
+
+public enum ExecutionMode
+{
+    Online,
+    Offline,
+    Upload
+}

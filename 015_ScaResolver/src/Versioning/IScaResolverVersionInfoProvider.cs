@@ -1,0 +1,6 @@
+namespace ScaResolver.Versioning;
+
+public interface IScaResolverVersionInfoProvider
+{
+    ScaResolverVersionInfo GetScaResolverVersion();
+}
