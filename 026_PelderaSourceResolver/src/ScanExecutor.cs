@@ -89,7 +89,7 @@ public abstract class ScanExecutor : IScanExecutor
             _logger.WriteMetric(new ExtendedMetric("UsingDeprecatedConfiguration")
             {
                 Value = scanArguments.UsingDeprecatedConfigurationIni ? 1 : 0,
-                Type = MetricType.Counter,
+                Type = MetricType.Count,
                 Dimensions = new Dictionary<string, string>
                 {
                     {nameof(ScanMetadataDocument.ProjectId), scanArguments.ProjectId.ToString()},

@@ -2,27 +2,15 @@ using Autofac;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
-using Peldera.SourceResolver.Bower;
 using Peldera.SourceResolver.CocoaPods;
-using Peldera.SourceResolver.Composer;
 using Peldera.SourceResolver.Interfaces;
-using Peldera.SourceResolver.Cpan;
-using Peldera.SourceResolver.GoModules;
 using Peldera.SourceResolver.Gradle;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanMetadata;
-using Peldera.SourceResolver.Ivy;
-using Peldera.SourceResolver.Maven;
 using Peldera.SourceResolver.Npm;
-using Peldera.SourceResolver.Nuget;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.Pip;
-using Peldera.SourceResolver.Poetry;
-using Peldera.SourceResolver.RubyGems;
-using Peldera.SourceResolver.Sbt;
-using Peldera.SourceResolver.SwiftPm;
-using Peldera.SourceResolver.Yarn;
 using MediatR;
 using Peldera.Infra;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
@@ -208,23 +196,11 @@ public sealed class SourceResolver : ISourceResolver
          // can never match; any other NPM environment gets the plain NPM request.
          return key switch
         {
-            "BOWER" => new BowerExecutionEnvironmentInfoRequest(executionEnvironment),
             "COCOAPODS" => new CocoaPodsExecutionEnvironmentInfoRequest(executionEnvironment),
-            "COMPOSER" => new ComposerExecutionEnvironmentInfoRequest(executionEnvironment),
-            "CPAN" => new CpanExecutionEnvironmentInfoRequest(executionEnvironment),
-            "GOMODULES" => new GoModulesExecutionEnvironmentInfoRequest(executionEnvironment),
             "GRADLE" => new GradleExecutionEnvironmentInfoRequest(executionEnvironment),
-            "IVY" => new IvyExecutionEnvironmentInfoRequest(executionEnvironment),
-            "MAVEN" => new MavenExecutionEnvironmentInfoRequest(executionEnvironment),
             "NPM" when envName == "Lerna" => new LernaExecutionEnvironmentInfoRequest(executionEnvironment),
             "NPM" => new NpmExecutionEnvironmentInfoRequest(executionEnvironment),
-            "NUGET" => new NugetExecutionEnvironmentInfoRequest(executionEnvironment),
             "PYTHON" => new PipExecutionEnvironmentInfoRequest(executionEnvironment),
-            "POETRY" => new PoetryExecutionEnvironmentInfoRequest(executionEnvironment),
-            "RUBYGEMS" => new RubyGemsExecutionEnvironmentInfoRequest(executionEnvironment),
-            "SBT" => new SbtExecutionEnvironmentInfoRequest(executionEnvironment),
-            "SWIFTPM" => new SwiftPmExecutionEnvironmentInfoRequest(executionEnvironment),
-            "YARN" => new YarnExecutionEnvironmentInfoRequest(executionEnvironment),
             _ => null
         };
     }

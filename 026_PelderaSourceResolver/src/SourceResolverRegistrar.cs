@@ -1,9 +1,7 @@
 using System.Threading;
 using Autofac;
 using Peldera.Infra;
-using Peldera.SourceResolver.Bower;
 using Peldera.SourceResolver.CocoaPods;
-using Peldera.SourceResolver.Cpan;
 using Peldera.SourceResolver.DeltaScan;
 using Peldera.SourceResolver.ElasticClient;
 using Peldera.SourceResolver.FolderAnalysis;
@@ -11,34 +9,20 @@ using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.CommandExecution.Container;
 using Peldera.SourceResolver.CommandExecution.Decorators;
 using Peldera.SourceResolver.Infrastructure;
-using Peldera.SourceResolver.Carthage;
-using Peldera.SourceResolver.Carthage.Cache;
-using Peldera.SourceResolver.Composer;
 using Peldera.SourceResolver.Gradle;
 using Peldera.SourceResolver.Interfaces;
 using Peldera.SourceResolver.Interfaces.DeltaScan;
 using Peldera.SourceResolver.Interfaces.ElasticClient;
 using Peldera.SourceResolver.Interfaces.PredictScanTime;
-using Peldera.SourceResolver.GoModules;
-using Peldera.SourceResolver.Ivy;
-using Peldera.SourceResolver.Maven;
 using Peldera.SourceResolver.Npm;
-using Peldera.SourceResolver.Nuget;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager.Services;
 using Peldera.SourceResolver.Pip;
 using Peldera.SourceResolver.PredictScanTime;
-using Peldera.SourceResolver.Sbt;
-using Peldera.SourceResolver.Pnpm;
-using Peldera.SourceResolver.Poetry;
 using Peldera.SourceResolver.Pub;
-using Peldera.SourceResolver.RubyGems;
 using Peldera.SourceResolver.SandboxManagement;
 using Peldera.SourceResolver.SandboxManagement.Kubernetes;
 using Peldera.SourceResolver.ScanResults;
-using Peldera.SourceResolver.SwiftPm;
-using Peldera.SourceResolver.Unity;
-using Peldera.SourceResolver.Yarn;
 using Docker = Peldera.SourceResolver.SandboxManagement.Docker;
 using Kubernetes = Peldera.SourceResolver.SandboxManagement.Kubernetes;
 
@@ -84,8 +68,6 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterModule<FolderAnalysisRegistrar>();
         RegisterCommandOutput(builder);
         RegisterScanTimePredictor(builder);
-
-        builder.RegisterConfiguration<ICarthageCacheConfiguration>();
     }
 
     private static void RegisterPackageManagers(ContainerBuilder builder)
@@ -93,24 +75,9 @@ public sealed class SourceResolverRegistrar : Module
 
         builder.RegisterModule<NpmRegistrarModule>();
         builder.RegisterModule<PipRegistrarModule>();
-        builder.RegisterModule<SbtRegistrarModule>();
-        builder.RegisterModule<IvyRegistrarModule>();
-        builder.RegisterModule<YarnRegistrarModule>();
-        builder.RegisterModule<NugetRegistrarModule>();
-        builder.RegisterModule<MavenRegistrarModule>();
-        builder.RegisterModule<BowerRegistrarModule>();
         builder.RegisterModule<GradleRegistrarModule>();
-        builder.RegisterModule<SwiftPmRegistrarModule>();
-        builder.RegisterModule<CarthageRegistrarModule>();
-        builder.RegisterModule<ComposerRegistrarModule>();
         builder.RegisterModule<CocoaPodsRegistrarModule>();
         builder.RegisterModule<PubRegistrarModule>();
-        builder.RegisterModule<CpanRegistrarModule>();
-        builder.RegisterModule<GoModulesRegistrarModule>();
-        builder.RegisterModule<RubyGemsRegistrarModule>();
-        builder.RegisterModule<PoetryRegistrarModule>();
-        builder.RegisterModule<UnityRegistrarModule>();
-        builder.RegisterModule<PnpmRegistrarModule>();
 
         builder.RegisterType<RegistriesConfiguration>().As<IRegistriesConfiguration>();
 

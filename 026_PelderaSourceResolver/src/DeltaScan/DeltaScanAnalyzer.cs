@@ -158,7 +158,7 @@ public sealed class DeltaScanAnalyzer : IDeltaScanAnalyzer
         // ASCII encoding turns any non-ASCII character in the settings into '?', so different
         // settings can produce the same hash.
         var hashesValueBytes = Encoding.ASCII.GetBytes(sbHashesValues.ToString());
-        var hashesValueBytesHashed = hashesValueBytes.CalculateSha();
+        var hashesValueBytesHashed = hashesValueBytes.CalculateSha(HashType.Sha256);
         var scanHash = hashesValueBytesHashed;
         var scanCacheKey = $"DeltaScan:{scanArguments.TenantId}_{scanArguments.ProjectId}_{scanHash}";
 

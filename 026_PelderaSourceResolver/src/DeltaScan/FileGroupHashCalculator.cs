@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 using System.Text;
 using DormeVia.FileHashing.Extensions;
 using Peldera.SourceResolver.Infrastructure.DeltaScan;
+using Peldera.SourceResolver.Infrastructure.ScanMetadata;
 using Peldera.SourceResolver.Interfaces.DeltaScan;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 

@@ -66,9 +66,8 @@ public sealed class DependencyResolvingService : IDependencyResolvingService
     private IDependencyResolver? GetMatchingDependencyResolver(ManifestResolvingConfiguration config)
     {
         // The resolver is looked up by the name in ResolveOptions.DependencyResolver. If Autofac
-        // has no registration under that name, ResolveNamed throws rather than returning null, and
-        // the catch below reports that as Failure, not as a missing environment.
-        return _componentContext.ResolveNamed<IDependencyResolver>(config.ResolveOptions.DependencyResolver);
+        // has no registration under that name, null is returned and reported as a missing environment.
+        return _componentContext.ResolveOptionalNamed<IDependencyResolver>(config.ResolveOptions.DependencyResolver);
     }
 
     private async Task<IEnumerable<DependencyResolutionResult>> ResolveDependenciesForFile(ManifestResolvingConfiguration config, string baseDirectory)

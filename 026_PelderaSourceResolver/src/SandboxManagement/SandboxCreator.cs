@@ -14,7 +14,6 @@ using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
 using Peldera.SourceResolver.Interfaces.DependenciesResolution;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.FolderAnalysis;
-using Peldera.SourceResolver.FolderAnalysis.SelectiveDownload;
 using Peldera.SourceResolver.SandboxManagement.Exceptions;
 using Newtonsoft.Json;
 

@@ -1,3 +1,4 @@
+using Peldera.FeatureFlags.Entities;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Infrastructure.FeatureFlags;
 

@@ -1,4 +1,3 @@
-using Peldera.SourceResolver.SbomGeneration.SbomModels.CycloneDx.ProtoGenerated;
 using Newtonsoft.Json;
 
 namespace Peldera.SourceResolver.DependenciesResolution.SbomGeneration.HashesClient;
