@@ -63,7 +63,7 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
         // Options of any other type, or of another dependency type, give a single empty result and
         // leave the resolution service untouched.
         if (resolveOptions is not CocoaPodsResolveOptions options ||
-            resolveOptions.DependencyType != DependencyType.CocoaPod)
+            resolveOptions.DependencyType != DependencyType.CocoaPods)
         {
             _logger.Debug("This project should not be resolved by CocoaPods", null);
             return new DependencyResolutionResult().ToArray();
@@ -102,7 +102,7 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
         {
             _logger.Warning(e.Message, e);
             _dependencyResolutionService.SetDependencyResolverStatus(
-                DependencyResolverStatus.Error);
+                DependencyResolverStatus.FailedResolution);
             _dependencyResolutionService.SetMessage($"{nameof(CocoaPodsDependencyResolver)} failed - {e.Message}");
         }
         
@@ -149,12 +149,12 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
             var podfileLockContent = _fileSystem.ReadFile(podfileLockPath, _logger);
             var resolvedDependencies = _podfileLockParser.ParsePodfileLock(podfileLockContent);
             AddDependenciesToResolutionService(resolvedDependencies);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         }
         catch (Exception e)
         {
             _logger.Warning(e.Message, e);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Error);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedResolution);
             _dependencyResolutionService.SetMessage($"{nameof(CocoaPodsDependencyResolver)} failed - {e.Message}");
         }
     }

@@ -15,7 +15,7 @@ public sealed class CocoaPodsResolveOptions : ResolveOptions
     /// <summary>
     /// The resolver name passed to the base matches the name used for registration.
     /// </summary>
-    public CocoaPodsResolveOptions(string manifestFile, string lockFile) : base(DependencyType.CocoaPod,  nameof(CocoaPodsDependencyResolver))
+    public CocoaPodsResolveOptions(string manifestFile, string lockFile) : base(DependencyType.CocoaPods,  nameof(CocoaPodsDependencyResolver))
     {
         ManifestFile = manifestFile;
         LockFile = lockFile;

@@ -57,7 +57,7 @@ public sealed class PubDependencyResolver : IDependencyResolver
         {
             // Status starts as Success and is only switched to Failed by the outer catch, so one
             // missing SDK entry does not fail the whole file.
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
             _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
             _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Pub);
 
@@ -96,7 +96,7 @@ public sealed class PubDependencyResolver : IDependencyResolver
         }
         catch (Exception e)
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedResolution);
             _logger.Warning($"Could not resolve file: {relativeFilePath}", e);
         }
 
