@@ -1,5 +1,6 @@
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 
 namespace ScaResolver.ScanExecutor;

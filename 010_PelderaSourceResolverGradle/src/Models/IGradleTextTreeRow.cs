@@ -1,0 +1,7 @@
+using Peldera.SourceResolver.PackageManagersDomain.TextTreeParser;
+
+namespace Peldera.SourceResolver.Gradle.Models;
+
+public interface IGradleTextTreeRow : ITextTreeRow
+{
+}
