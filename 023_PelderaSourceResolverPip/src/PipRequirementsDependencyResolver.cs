@@ -57,9 +57,9 @@ internal sealed class PipRequirementsDependencyResolver : IDependencyResolver
         return _executionTimeCollector
             .CollectExecutionTimeForManifestFileByFlowAsync(
                 () => Resolve(resolveOptions, baseDirectory, relativeFilePath),
-                nameof(DependencyResolver),
+                "DependencyResolver",
                 relativeFilePath,
-                nameof(PackageManager.Pip));
+                "Pip");
     }
 
     /// <summary>
@@ -94,6 +94,6 @@ internal sealed class PipRequirementsDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.LanguageScript);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Full);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
     }
 }

@@ -123,7 +123,7 @@ internal abstract class PipResolveOptionsAnalyzerBase : IResolveOptionsAnalyzer
 
         scanFilePattern.AppendPatterns(Constants.PipRequirementsScanPattern);
 
-        var packageManagerKey = nameof(PackageManager.Pip).ToLower();
+        var packageManagerKey = "Pip".ToLower();
         if (scanArguments.AdditionalManifestPatterns.TryGetValue(packageManagerKey, out var patterns))
         {
             scanFilePattern.AppendPatterns(new ScanFilePattern(string.Join(",", patterns)));
@@ -331,13 +331,13 @@ internal abstract class PipResolveOptionsAnalyzerBase : IResolveOptionsAnalyzer
 
             if (!IsWithinBaseDirectory(baseDirectory, referencedFilePath))
             {
-                _logger.Warning($"Referenced file is outside of the project directory: {referencedRelativeFilePath}", parameters: new[] { referencedRelativeFilePath });
+                _logger.Warning($"Referenced file is outside of the project directory: {referencedRelativeFilePath}", additionalInfo: new[] { referencedRelativeFilePath });
                 continue;
             }
 
             if (!_fileSystem.File.Exists(referencedFilePath))
             {
-                _logger.Warning($"Referenced file does not exist: {referencedRelativeFilePath}", parameters: new[] { referencedRelativeFilePath });
+                _logger.Warning($"Referenced file does not exist: {referencedRelativeFilePath}", additionalInfo: new[] { referencedRelativeFilePath });
                 continue;
             }
 

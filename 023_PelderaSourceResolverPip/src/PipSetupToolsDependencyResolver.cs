@@ -61,9 +61,9 @@ internal sealed class PipSetupToolsDependencyResolver : IDependencyResolver
         return _executionTimeCollector
             .CollectExecutionTimeForManifestFileByFlowAsync(
                 () => Resolve(resolveOptions, baseDirectory, relativeFilePath),
-                nameof(DependencyResolver),
+                "DependencyResolver",
                 relativeFilePath,
-                nameof(PackageManager.Pip));
+                "Pip");
     }
 
     /// <summary>
@@ -103,6 +103,6 @@ internal sealed class PipSetupToolsDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.LanguageScript);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Full);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
     }
 }

@@ -111,7 +111,7 @@ internal sealed class RequirementsResolution : IPipResolutionService
         catch (Exception ex)
         {
             _logger.Warning("RequirementsResolution failed.", ex);
-            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedResolution);
             dependencyResolutionService.SetMessage("Pip package manager failed - " + ex.Message);
         }
         finally
@@ -134,21 +134,22 @@ internal sealed class RequirementsResolution : IPipResolutionService
 
         // Strategies run lazily in priority order, and the first one that reports success stops
         // the loop, so the one-by-one install runs only when the full install fails.
+        InstallationResult? lastResult = null;
         var installationResult = await _installPipDependenciesStrategies
             .OrderBy(x => x.Priority)
             .Where(strategy => strategy.CanInstall())
             .ToAsyncEnumerable()
-            .Select(async strategy =>
+            .Select(async strategy => lastResult =
                 await strategy.TryInstall(venvPath, baseDirectory, requirementsFilePath,
                     pipAdditionalParameters!, commandExecutor, proxyEnvVars))
             .FirstOrDefaultAsync(installResult => installResult.Result.IsSuccess,
                 _cancellationToken.ScanCombinedCancellationToken);
 
         // When no strategy succeeds, the last failure is not the result; this rethrows the
-        // exception of the strategy returned, if any.
-        if (installationResult?.Result is { IsSuccess: false } && installationResult.Exception != null)
+        // exception of the last strategy tried, if any.
+        if (installationResult == null && lastResult?.Exception != null)
         {
-            throw installationResult.Exception;
+            throw lastResult.Exception;
         }
 
         // Throws a NullReferenceException when no strategy can install at all, which the caller's
@@ -171,8 +172,8 @@ internal sealed class RequirementsResolution : IPipResolutionService
         // Any result from the one-by-one strategy is flagged partial, even when every requirement
         // installed.
         var status = installationResult.IsPartialResult
-            ? DependencyResolverStatus.Partial
-            : DependencyResolverStatus.Success;
+            ? DependencyResolverStatus.PartialSuccess
+            : DependencyResolverStatus.FullResults;
         dependencyResolutionService.AddPotentialPrivatePackage(installationResult.PotentialPrivate);
         dependencyResolutionService.SetDependencyResolverStatus(status);
     }
