@@ -17,6 +17,7 @@ public sealed class PackageManagersDomainRegistrar : Module
         builder.RegisterType<DependencyNodeManager>().As<IDependencyNodeManager>().InstancePerDependency();
         builder.RegisterType<DependencyResolutionService>().As<IDependencyResolutionService>().InstancePerDependency();
         builder.RegisterType<JsonParser>().As<IJsonFileParser>();
+        builder.RegisterType<ConfigurationManager.Legacy.ConfigurationFileProvider>().As<ConfigurationManager.Legacy.IConfigurationFileProvider>();
         builder.RegisterType<ProxyBuilder.ProxyBuilder>().As<IProxyBuilder>();
         builder.RegisterType<StoreScanFiles.StoreScanFiles>().As<IStoreScanFiles>().WithAttributeFiltering();
         // Manifests are uploaded only in cloud mode, whose host registers its own "MANIFESTS" storage

@@ -12,7 +12,6 @@ using ScaAppClient.ServiceClients.ReportExporter;
 using ScaAppClient.ServiceClients.RiskReport.DTO;
 using ScaResolver.Exceptions;
 using ScaAppClient.Exceptions;
-using ScaAppClient.Features;
 using ScaResolver.CommandLine;
 using ScaResolver.CommandLineArgs.CloudConfiguration;
 using ScaResolver.ScanExecutor.Sast;

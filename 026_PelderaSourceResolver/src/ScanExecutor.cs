@@ -1,5 +1,4 @@
 using Peldera.Logging.Abstractions.Interfaces;
-using Exceptions.Constants;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.DeltaScan;
 using Peldera.SourceResolver.FolderAnalysis;

@@ -34,8 +34,8 @@ public sealed class DeltaScanResolverPublicClient : IDeltaScanResolverPublicClie
         _httpClientFactory = httpClientFactory;
         _requestHeadersCreator = requestHeadersCreator;
         _logger = logger;
-        _cxOneDomain = sourceResolverConfiguration.CxOneDomain;
-        _cxOneAuthToken = sourceResolverConfiguration.CxOneAuthToken;
+        _cxOneDomain = sourceResolverConfiguration.BrimeDorDomain;
+        _cxOneAuthToken = sourceResolverConfiguration.BrimeDorAuthToken;
         _deltaScanResolverApiResource = sourceResolverConfiguration.DeltaScanResolverApiResource;
         _timeout = TimeSpan.FromSeconds(sourceResolverConfiguration.DeltaScanResolverClientTimeoutInSeconds);
         var numberOfRetries = sourceResolverConfiguration.DeltaScanResolverClientNumberOfRetries;

@@ -122,9 +122,9 @@ public sealed class DependencyResolvingService : IDependencyResolvingService
         // overwrite only the file, module type and status.
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(config.ManifestFileRelativePath);
-        _dependencyResolutionService.SetResolvingModuleType(AbsentResolverTypeToModuleType(config.ResolveOptions.DependencyType));
+        _dependencyResolutionService.SetResolvingModuleType(config.ResolveOptions.DependencyType.DependencyTypeToResolvingModuleType());
         _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FedrampUnsupportedEnvironment);
-        return _dependencyResolutionService.EndDependencyResolution(null, null).ToArray();
+        return _dependencyResolutionService.EndDependencyResolution().ToArray();
     }
 
     private DependencyResolutionResult GetUserExcludedResult(ManifestResolvingConfiguration config)
@@ -133,7 +133,7 @@ public sealed class DependencyResolvingService : IDependencyResolvingService
         {
             PackageManagerFile = config.ManifestFileRelativePath,
             DependencyResolverStatus = DependencyResolverStatus.FiltersDependencies,
-            ResolvingModuleType = AbsentResolverTypeToModuleType(config.ResolveOptions.DependencyType)
+            ResolvingModuleType = config.ResolveOptions.DependencyType.DependencyTypeToResolvingModuleType()
         };
     }
 
@@ -142,7 +142,7 @@ public sealed class DependencyResolvingService : IDependencyResolvingService
         return new DependencyResolutionResult(null)
         {
             PackageManagerFile = config.ManifestFileRelativePath,
-            ResolvingModuleType = AbsentResolverTypeToModuleType(config.ResolveOptions.DependencyType),
+            ResolvingModuleType = config.ResolveOptions.DependencyType.DependencyTypeToResolvingModuleType(),
             DependencyResolverStatus = AbsentResolverTypeToStatus(config.ResolveOptions.DependencyType)
         };
     }
@@ -151,8 +151,8 @@ public sealed class DependencyResolvingService : IDependencyResolvingService
     {
         return new DependencyResolutionResult(null)
         {
-            ResolvingModuleType = AbsentResolverTypeToModuleType(config.ResolveOptions.DependencyType),
-            DependencyResolverStatus = DependencyResolverStatus.Failure,
+            ResolvingModuleType = config.ResolveOptions.DependencyType.DependencyTypeToResolvingModuleType(),
+            DependencyResolverStatus = DependencyResolverStatus.FailedResolution,
             PackageManagerFile = config.ManifestFileRelativePath,
             Message = exception.Message
         };
@@ -166,56 +166,12 @@ public sealed class DependencyResolvingService : IDependencyResolvingService
     {
         return type switch
         {
-            DependencyType.Cocoapods => DependencyResolverStatus.MissingEnvironmentCocoa,
+            DependencyType.CocoaPods => DependencyResolverStatus.MissingEnvironmentCocoa,
             DependencyType.Gradle => DependencyResolverStatus.MissingEnvironmentGradle,
-            DependencyType.GoLang => DependencyResolverStatus.MissingEnvironmentGolang,
-            DependencyType.Maven => DependencyResolverStatus.MissingEnvironmentMaven,
             DependencyType.Npm => DependencyResolverStatus.MissingEnvironmentNpm,
-            DependencyType.Nuget => DependencyResolverStatus.MissingEnvironmentNuget,
             DependencyType.Pip => DependencyResolverStatus.MissingEnvironmentPip,
-            DependencyType.Bower => DependencyResolverStatus.MissingEnvironmentBower,
-            DependencyType.Composer => DependencyResolverStatus.MissingEnvironmentComposer,
-            DependencyType.Cpan => DependencyResolverStatus.MissingEnvironmentCpanm,
-            DependencyType.Ivy => DependencyResolverStatus.MissingEnvironmentIvy,
-            DependencyType.Poetry => DependencyResolverStatus.MissingEnvironmentPoetry,
-            DependencyType.RubyGems => DependencyResolverStatus.MissingEnvironmentRubygems,
-            DependencyType.Sbt => DependencyResolverStatus.MissingEnvironmentSbt,
-            DependencyType.Yarn => DependencyResolverStatus.MissingEnvironmentYarn,
-            DependencyType.Carthage => DependencyResolverStatus.MissingEnvironmentCarthage,
-            DependencyType.SwiftPm => DependencyResolverStatus.MissingEnvironmentSwift,
-            DependencyType.Unknown => DependencyResolverStatus.Failure,
-            _ => DependencyResolverStatus.Failure
-        };
-    }
-
-    /// <summary>
-    /// Pub has a module type here but no entry in the status map above, so a missing Pub resolver
-    /// reports module PUB with status Failure.
-    /// </summary>
-    private static ResolvingModuleType AbsentResolverTypeToModuleType(DependencyType type)
-    {
-        return type switch
-        {
-            DependencyType.Cocoapods => ResolvingModuleType.COCOAPODS,
-            DependencyType.Gradle => ResolvingModuleType.GRADLE,
-            DependencyType.GoLang => ResolvingModuleType.GOLANG,
-            DependencyType.Maven => ResolvingModuleType.MAVEN,
-            DependencyType.Npm => ResolvingModuleType.NPM,
-            DependencyType.Nuget => ResolvingModuleType.NUGET,
-            DependencyType.Pip => ResolvingModuleType.PIP,
-            DependencyType.Bower => ResolvingModuleType.BOWER,
-            DependencyType.Composer => ResolvingModuleType.COMPOSER,
-            DependencyType.Cpan => ResolvingModuleType.CPAN,
-            DependencyType.Ivy => ResolvingModuleType.IVY,
-            DependencyType.Poetry => ResolvingModuleType.POETRY,
-            DependencyType.Pub => ResolvingModuleType.PUB,
-            DependencyType.RubyGems => ResolvingModuleType.RUBYGEMS,
-            DependencyType.Sbt => ResolvingModuleType.SBT,
-            DependencyType.Yarn => ResolvingModuleType.YARN,
-            DependencyType.Carthage => ResolvingModuleType.CARTHAGE,
-            DependencyType.SwiftPm => ResolvingModuleType.SWIFTPM,
-            DependencyType.Unknown => ResolvingModuleType.UNKNOWN,
-            _ => ResolvingModuleType.UNKNOWN
+            DependencyType.Unknown => DependencyResolverStatus.FailedResolution,
+            _ => DependencyResolverStatus.FailedResolution
         };
     }
 }

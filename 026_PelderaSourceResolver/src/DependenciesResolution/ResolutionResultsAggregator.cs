@@ -191,7 +191,7 @@ public sealed class ResolutionResultsAggregator : IResolutionResultsAggregator
                 // A successful status with no dependencies is suspicious and logged as a warning;
                 // failed or ignored resolutions with no dependencies are only logged at info
                 // level.
-                if (dependencyResolutionResult.DependencyResolverStatus is DependencyResolverStatus.Success or DependencyResolverStatus.PartialSuccess
+                if (dependencyResolutionResult.DependencyResolverStatus is DependencyResolverStatus.FullResults or DependencyResolverStatus.PartialSuccess
                     && dependencyResolutionResult.GetDependenciesCount() == 0)
                 {
                     _logger.Warning($"Resolved 0 dependencies for manifest file [path={dependencyResolutionResult.PackageManagerFile}]", null, result);

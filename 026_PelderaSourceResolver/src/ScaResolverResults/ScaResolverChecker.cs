@@ -3,7 +3,6 @@ using System.Linq;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Infrastructure.Json;
 using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
-using Peldera.SourceResolver.Interfaces.ScaResolverResults;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;

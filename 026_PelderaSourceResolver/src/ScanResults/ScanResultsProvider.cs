@@ -86,7 +86,7 @@ public sealed class ScanResultsProvider(IScanResultsClient scanResultsClient, IE
         // null result or list leaves manifests null, which the emptiness check below treats as
         // nothing to send.
         var manifests = scanResult?.DependencyResolutionResults?
-            .Where(r => r.ResolvingModuleType != ResolvingModuleType.None)
+            .Where(r => r.ResolvingModuleType != ResolvingModuleType.Unknown)
             .Select(r => new ManifestDto(
                 r.PackageManagerFile,
                 r.ResolvingModuleType.ToString(),
