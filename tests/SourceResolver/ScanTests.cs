@@ -18,14 +18,9 @@ using Xunit;
 
 namespace ScaResolver.Tests.SourceResolver;
 
-[CollectionDefinition(nameof(ScanTests), DisableParallelization = true)]
-public class ScanTestsCollection;
-
 /// <summary>
-/// Whole scans through ISourceResolver, from a container built as the program builds it. Alone, as
-/// they put a stand-in `pod` on PATH.
+/// Whole scans through ISourceResolver, from a container built as the program builds it.
 /// </summary>
-[Collection(nameof(ScanTests))]
 public class ScanTests : IDisposable
 {
     private readonly string _project = Directory.CreateTempSubdirectory("scan").FullName;
@@ -40,7 +35,6 @@ public class ScanTests : IDisposable
         builder.Populate(services);
         builder.RegisterInstance(ConfigurationProvider.LoadFromEnvironmentVariables<ISourceResolverConfiguration>()).As<ISourceResolverConfiguration>();
         builder.RegisterModule<ScaResolverRegistrar>();
-        builder.RegisterInstance(new TmpCfp()).As<Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager.Legacy.IConfigurationFileProvider>();
         _container = builder.Build();
     }
 
@@ -91,28 +85,14 @@ public class ScanTests : IDisposable
         Write("ios/Podfile.lock", "PODS:\n  - Alamofire (5.8.1)\n  - Kingfisher (7.10.0):\n    - Alamofire\n\nDEPENDENCIES:\n  - Kingfisher\n\nCOCOAPODS: 1.16.2\n");
         Write("ios/Podfile", "pod 'Kingfisher'\n");
         Write("vendor/pubspec.lock", PubspecLock.Replace("1.2.1", "0.13.0"));
-        // pod is not installed here and the resolver asks for its version: a stand-in answers it.
-        var bin = Directory.CreateDirectory(Path.Combine(_project, "..", Path.GetFileName(_project) + "-bin")).FullName;
-        File.WriteAllText(Path.Combine(bin, "pod"), "#!/bin/sh\necho 1.16.2\n");
-        File.SetUnixFileMode(Path.Combine(bin, "pod"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", $"{bin}:{path}");
-        try
-        {
-            var result = await Scan(new ScanArguments { ExcludePatterns = new ScanFilePattern("vendor/**") });
+        var result = await Scan(new ScanArguments { ExcludePatterns = new ScanFilePattern("vendor/**") });
 
-            // The lock is found as a manifest too, and left to its Podfile.
-            Assert.Equal(["ios/Podfile CocoaPods FullResults", "ios/Podfile.lock CocoaPods NotFound", "pubspec.lock Pub FullResults"],
-                result.DependencyResolutionResults.Select(r => $"{r.PackageManagerFile} {r.ResolvingModuleType} {r.DependencyResolverStatus}").Order());
-            Assert.Equal(["http 1.2.1", "meta 1.11.0"], Packages(result, "pubspec.lock"));
-            Assert.Equal(["Alamofire:Alamofire 5.8.1", "Kingfisher:Kingfisher 7.10.0"], Packages(result, "ios/Podfile"));
-            Assert.Equal(["ios/Podfile", "ios/Podfile.lock", "pubspec.lock"], _container.Resolve<IManifestFilesContextProvider>().GetManifests().Select(m => m.RelativePath));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-            Directory.Delete(bin, true);
-        }
+        // The lock is found as a manifest too, and left to its Podfile.
+        Assert.Equal(["ios/Podfile CocoaPods FullResults", "ios/Podfile.lock CocoaPods NotFound", "pubspec.lock Pub FullResults"],
+            result.DependencyResolutionResults.Select(r => $"{r.PackageManagerFile} {r.ResolvingModuleType} {r.DependencyResolverStatus}").Order());
+        Assert.Equal(["http 1.2.1", "meta 1.11.0"], Packages(result, "pubspec.lock"));
+        Assert.Equal(["Alamofire:Alamofire 5.8.1", "Kingfisher:Kingfisher 7.10.0"], Packages(result, "ios/Podfile"));
+        Assert.Equal(["ios/Podfile", "ios/Podfile.lock", "pubspec.lock"], _container.Resolve<IManifestFilesContextProvider>().GetManifests().Select(m => m.RelativePath));
     }
 
     private static IEnumerable<string> Packages(SourceResolverResult result, string manifest) =>
@@ -163,5 +143,3 @@ public class ScanTests : IDisposable
         Assert.Equal(["pkg:pub/http@1.2.1", "pkg:pub/meta@1.11.0", "project"], sbom.Dependencies.Select(d => d.Ref).Order());
     }
 }
-
-class TmpCfp : Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager.Legacy.IConfigurationFileProvider { public string? GetConfigurationFilePath(string a, string b, ResolvingModuleType c) => null; }

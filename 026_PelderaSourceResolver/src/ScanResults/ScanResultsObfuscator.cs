@@ -2,6 +2,7 @@ using System.Text;
 using DormeVia.FileHashing.Extensions;
 using Newtonsoft.Json;
 using Peldera.SourceResolver.Infrastructure.FeatureFlags;
+using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.ScanResults.Exceptions;
 
 namespace Peldera.SourceResolver.ScanResults;
@@ -49,7 +50,6 @@ public sealed class ScanResultsObfuscator(IScanResultsProvider scanResultsProvid
         }
     }
 
-    private static PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyId Hide(
-        PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyId id, HashSet<string> privateNames) =>
+    private static ResolvedDependencyId Hide(ResolvedDependencyId id, HashSet<string> privateNames) =>
         privateNames.Contains(id.Name) ? id with { Name = Encoding.UTF8.GetBytes(id.Name).CalculateSha(HashType.Sha256) } : id;
 }
