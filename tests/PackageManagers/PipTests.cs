@@ -93,7 +93,7 @@ public class PipTests
         return Assert.Single(await resolver.ResolveDependencies(_project, manifest, new PipResolveOptions(resolverName)));
     }
 
-    private static void Wheel(string folder, string name, string version, params string[] requires)
+    internal static void Wheel(string folder, string name, string version, params string[] requires)
     {
         var distInfo = $"{name}-{version}.dist-info";
         using var zip = ZipFile.Open(Path.Combine(folder, $"{name}-{version}-py3-none-any.whl"), ZipArchiveMode.Create);
