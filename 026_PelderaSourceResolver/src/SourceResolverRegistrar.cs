@@ -7,6 +7,8 @@ using Peldera.SourceResolver.ElasticClient;
 using Peldera.SourceResolver.FolderAnalysis;
 using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.CommandExecution.Container;
+using Peldera.SourceResolver.CommandExecution.Container.ContainerManagement;
+using Peldera.SourceResolver.CommandExecution.Docker;
 using Peldera.SourceResolver.CommandExecution.Decorators;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Gradle;
@@ -14,6 +16,7 @@ using Peldera.SourceResolver.Interfaces;
 using Peldera.SourceResolver.Interfaces.DeltaScan;
 using Peldera.SourceResolver.Interfaces.ElasticClient;
 using Peldera.SourceResolver.Interfaces.PredictScanTime;
+using Peldera.SourceResolver.CommandExecution.Kubernetes;
 using Peldera.SourceResolver.Npm;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager.Services;
@@ -44,6 +47,7 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterAssemblyTypes(typeof(IAssemblyAnchor).Assembly)
             .AsImplementedInterfaces()
             .Except<CloudScanExecutor>()
+            .Except<ContainerCommandExecutor>()
             .Except<Kubernetes.SecureTemplateManager>()
             .Except<Kubernetes.TemplateManager>()
             .Except<Kubernetes.SandboxWaiter>()
@@ -141,7 +145,11 @@ public sealed class SourceResolverRegistrar : Module
         // Only that platform's template managers and waiter get registered.
         var containerConfig = ConfigurationProvider.LoadFromEnvironmentVariables<IContainerConfig>();
 
+        builder.RegisterInstance(containerConfig);
         builder.RegisterConfiguration<IDebuggerConfiguration>();
+        builder.RegisterConfiguration<IPackageManagerImagesConfiguration>();
+        builder.RegisterType<ExecutionEnvironmentDataProvider>().As<IExecutionEnvironmentDataProvider>();
+        builder.RegisterType<ContainerCommandExecutor>().As<ICommandExecutor>();
 
         if (containerConfig.IsKubernetes)
         {
@@ -160,6 +168,7 @@ public sealed class SourceResolverRegistrar : Module
             // These configurations are needed only by the Kubernetes implementations.
             builder.RegisterConfiguration<IEnvironmentConfiguration>();
             builder.RegisterConfiguration<IKubernetesConfiguration>();
+            builder.RegisterModule<KubernetesRegistrar>();
         }
         else
         {
@@ -174,6 +183,8 @@ public sealed class SourceResolverRegistrar : Module
             builder.RegisterType<Docker.SandboxWaiter>()
                 .AsImplementedInterfaces()
                 .InstancePerDependency();
+
+            builder.RegisterModule<DockerRegistrar>();
         }
 
         // The factory is registered only as its concrete type, so consumers must depend on
