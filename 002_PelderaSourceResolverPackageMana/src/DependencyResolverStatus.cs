@@ -1,8 +1,7 @@
 namespace Peldera.SourceResolver.PackageManagersDomain;
 
 /// <summary>
-/// How the resolution of one manifest ended; only FullResults and ShouldNotBeResolved count as
-/// complete.
+/// How the resolution of one manifest ended.
 /// </summary>
 public enum DependencyResolverStatus
 {

@@ -2,6 +2,7 @@ using System.IO.Abstractions;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Gradle.CommandExecutor;
 using Peldera.SourceResolver.Gradle.Models;
+using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
@@ -22,9 +23,18 @@ public sealed class GradleDependencyResolver(
     IGradleCommandExecutor gradleCommandExecutor,
     IScanArgumentsProvider scanArgumentsProvider,
     IExtendedLogger logger,
-    IFileSystem fileSystem) : IDependencyResolver
+    IFileSystem fileSystem,
+    IExecutionTimeCollector executionTimeCollector) : IDependencyResolver
 {
-    public async Task<IEnumerable<DependencyResolutionResult>> ResolveDependencies(string baseDirectory,
+    public Task<IEnumerable<DependencyResolutionResult>> ResolveDependencies(string baseDirectory,
+        string relativeFilePath, ResolveOptions resolveOptions) =>
+        executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(
+            () => Resolve(baseDirectory, relativeFilePath, resolveOptions),
+            "DependencyResolver",
+            relativeFilePath,
+            nameof(ResolvingModuleType.Gradle));
+
+    private async Task<IEnumerable<DependencyResolutionResult>> Resolve(string baseDirectory,
         string relativeFilePath, ResolveOptions resolveOptions)
     {
         dependencyResolutionService.ResetDependencyResolution();

@@ -2,6 +2,8 @@ using System.IO.Abstractions;
 using System.Text.RegularExpressions;
 using Peldera.Infra;
 using Peldera.SourceResolver.Gradle.Models;
+using Peldera.SourceResolver.Infrastructure;
+using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
@@ -17,7 +19,8 @@ namespace Peldera.SourceResolver.Gradle;
 public sealed class GradleResolveOptionsAnalyzer(
     IFileSystem fileSystem,
     IScanArgumentsProvider scanArgumentsProvider,
-    IStoreScanFiles storeScanFiles) : IResolveOptionsAnalyzer
+    IStoreScanFiles storeScanFiles,
+    IExecutionTimeCollector executionTimeCollector) : IResolveOptionsAnalyzer
 {
     // include ':app', ':lib' or include("app"): every quoted name on an include line.
     private static readonly Regex IncludeLine = new(@"^\s*include\b(.*)$", RegexOptions.Multiline);
@@ -25,7 +28,14 @@ public sealed class GradleResolveOptionsAnalyzer(
 
     public bool IsQuickAnalyzer => false;
 
-    public async Task<DependencyResolutionConfiguration> GenerateResolveOptions(IEnumerable<string> relativeFilePaths,
+    public Task<DependencyResolutionConfiguration> GenerateResolveOptions(IEnumerable<string> relativeFilePaths,
+        string baseDirectory) =>
+        executionTimeCollector.CollectExecutionTimeForPackageManagerAsync(
+            () => GenerateResolveOptionsAnalyzer(relativeFilePaths, baseDirectory),
+            "ResolveOptionsAnalyzerPM",
+            new Dictionary<string, string> { { "PackageManager", nameof(DependencyType.Gradle) } });
+
+    private async Task<DependencyResolutionConfiguration> GenerateResolveOptionsAnalyzer(IEnumerable<string> relativeFilePaths,
         string baseDirectory)
     {
         var configuration = new DependencyResolutionConfiguration();

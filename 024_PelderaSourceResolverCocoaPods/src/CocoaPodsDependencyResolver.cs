@@ -82,8 +82,7 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
         }
         // Throws PrerequisiteException when CocoaPods is missing; it is not caught here, so it
         // reaches the caller before any lock file is generated.
-        if (string.IsNullOrEmpty(options.LockFile))
-            await CheckIfAvailable();
+        await CheckIfAvailable();
         await GetResults(baseDirectory, relativeFilePath, options);
         return _dependencyResolutionService.EndDependencyResolution().ToArray();
     }

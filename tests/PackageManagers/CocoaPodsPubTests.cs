@@ -16,6 +16,7 @@ using Xunit;
 
 namespace ScaResolver.Tests.PackageManagers;
 
+[Collection("Environment")]
 public class CocoaPodsPubTests
 {
     private static IContainer CreateContainer(Autofac.Core.IModule packageManagerModule)
@@ -66,12 +67,9 @@ public class CocoaPodsPubTests
     {
         var directory = Project("Podfile.lock", PodfileLock);
         File.WriteAllText(Path.Combine(directory, "Podfile"), "pod 'Alamofire'\npod 'Firebase/Core'\n");
-        // pod is not installed here, and the resolver checks for it even when a lock exists: a stand-in answers its version.
-        var bin = Directory.CreateTempSubdirectory("pod-bin-").FullName;
-        File.WriteAllText(Path.Combine(bin, "pod"), "#!/bin/sh\necho 1.16.2\n");
-        File.SetUnixFileMode(Path.Combine(bin, "pod"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        // pod can't be had here, and the resolver checks for it before every Podfile: its stand-in answers the version.
         var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", $"{bin}:{path}");
+        Environment.SetEnvironmentVariable("PATH", StubFolders.OnPath("CocoaPods"));
         try
         {
             var container = CreateContainer(new CocoaPodsRegistrarModule());

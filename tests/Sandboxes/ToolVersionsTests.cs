@@ -21,10 +21,8 @@ public class ToolVersionsTests
     public async Task ScanRecordsTheVersionsOfTheGivenEnvironmentsTools()
     {
         var project = Directory.CreateTempSubdirectory("tool-versions").FullName;
-        File.WriteAllText(Path.Combine(project, "pod"), "#!/bin/sh\necho 1.16.2\n");
-        File.SetUnixFileMode(Path.Combine(project, "pod"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
         var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", $"{project}:{path}");
+        Environment.SetEnvironmentVariable("PATH", StubFolders.OnPath("CocoaPods"));
         var log = new LogRecorder();
         var builder = new ContainerBuilder();
         var services = new ServiceCollection();

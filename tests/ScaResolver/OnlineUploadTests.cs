@@ -39,6 +39,7 @@ public class OnlineUploadTests : IDisposable
         start.ArgumentList.Add(typeof(global::ScaResolver.Program).Assembly.Location);
         args.ToList().ForEach(start.ArgumentList.Add);
         start.Environment["SCA_APP_STUB_DATA"] = Cloud;
+        start.Environment["PATH"] = StubFolders.OnPath("CocoaPods");
         using var process = Process.Start(start)!;
         var error = process.StandardError.ReadToEndAsync();
         var output = process.StandardOutput.ReadToEnd();
@@ -69,11 +70,18 @@ public class OnlineUploadTests : IDisposable
     public void BreakingPolicyThresholdAndSignInSetTheExitCode(int expected, bool? breakBuild, string? threshold, string password)
     {
         Write("cloud/advisories.json", """[{"Package":"http","Version":"1.2.1","Severity":"High"}]""");
+        // Beside the violated one: a breaking policy not violated, and one without Actions.
         if (breakBuild != null)
-            Write("cloud/policies.json", $$"""[{"Name":"No highs","Actions":{"BreakBuild":{{breakBuild.Value.ToString().ToLower()}}},"Rules":[{"Name":"High","MinSeverity":"High"}]}]""");
+            Write("cloud/policies.json", $$"""
+                [{"Name":"No highs","Actions":{"BreakBuild":{{breakBuild.Value.ToString().ToLower()}}},"Rules":[{"Name":"High","MinSeverity":"High"}]},
+                {"Name":"No criticals","Actions":{"BreakBuild":true},"Rules":[{"Name":"Critical","MinSeverity":"Critical"}]},{"Name":"Watch","Rules":[{"Name":"Any"}]}]
+                """);
         string[] args = ["-a", "acme", "-u", "user", "-p", password];
 
-        Assert.Equal(expected, Online(threshold == null ? args : [.. args, "--severity-threshold", threshold]).ExitCode);
+        var (exitCode, output) = Online(threshold == null ? args : [.. args, "--severity-threshold", threshold]);
+
+        Assert.Equal(expected, exitCode);
+        Assert.Equal(expected == 8 ? ["No highs violated!"] : [], output.Split('\n').Select(l => l.Trim()).Where(l => l.EndsWith(" violated!")).Select(l => l[(l.LastIndexOf(']') + 1)..].Trim()));
     }
 
     [Fact]

@@ -34,6 +34,7 @@ public class ProgramTests : IDisposable
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = _root, RedirectStandardOutput = true, RedirectStandardError = true };
         start.ArgumentList.Add(typeof(global::ScaResolver.Program).Assembly.Location);
         args.ToList().ForEach(start.ArgumentList.Add);
+        start.Environment["PATH"] = StubFolders.OnPath("CocoaPods");
         foreach (var (name, value) in environment ?? new()) start.Environment[name] = value;
         using var process = Process.Start(start)!;
         var error = process.StandardError.ReadToEndAsync();
@@ -78,13 +79,22 @@ public class ProgramTests : IDisposable
     [Theory]
     [InlineData(5, "--no-such-flag")]
     [InlineData(10, "-c", "settings.ini")]
-    [InlineData(9, "--break-on-manifest-failure")]
     [InlineData(0, "--break-on-manifest-failure", "--bypass-exit-code")]
     public void FailingRunsExitWithTheirCode(int expected, params string[] args)
     {
         Write("project/pubspec.lock", "packages: [broken\n");
 
         Assert.Equal(expected, Offline(null, args).ExitCode);
+    }
+
+    [Fact]
+    public void BreakOnManifestFailurePassesALockLeftToItsManifestAndBreaksOnABrokenOne()
+    {
+        WritePods();
+        Assert.Equal(0, Offline(null, "--break-on-manifest-failure").ExitCode);
+
+        Write("project/pubspec.lock", "packages: [broken\n");
+        Assert.Equal(9, Offline(null, "--break-on-manifest-failure").ExitCode);
     }
 
     [Fact]

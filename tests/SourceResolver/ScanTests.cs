@@ -21,13 +21,16 @@ namespace ScaResolver.Tests.SourceResolver;
 /// <summary>
 /// Whole scans through ISourceResolver, from a container built as the program builds it.
 /// </summary>
+[Collection("Environment")]
 public class ScanTests : IDisposable
 {
     private readonly string _project = Directory.CreateTempSubdirectory("scan").FullName;
+    private readonly string? _path = Environment.GetEnvironmentVariable("PATH");
     private readonly IContainer _container;
 
     public ScanTests()
     {
+        Environment.SetEnvironmentVariable("PATH", StubFolders.OnPath("CocoaPods"));
         var builder = new ContainerBuilder();
         var services = new ServiceCollection();
         services.AddLogging();
@@ -41,6 +44,7 @@ public class ScanTests : IDisposable
     public void Dispose()
     {
         _container.Dispose();
+        Environment.SetEnvironmentVariable("PATH", _path);
         Directory.Delete(_project, true);
     }
 

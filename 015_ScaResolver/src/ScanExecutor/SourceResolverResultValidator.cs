@@ -7,9 +7,14 @@ namespace ScaResolver.ScanExecutor;
 
 public static class SourceResolverResultValidator
 {
-    // As for the risk report's warnings: full results, or nothing that needed resolving.
+    // Full results, or a manifest whose resolution was not tried: left to another file, not to be resolved,
+    // or filtered out by the user.
     private static readonly DependencyResolverStatus[] CompleteStatuses =
-        [DependencyResolverStatus.FullResults, DependencyResolverStatus.ShouldNotBeResolved];
+    [
+        DependencyResolverStatus.FullResults, DependencyResolverStatus.ShouldNotBeResolved,
+        DependencyResolverStatus.NotFound, DependencyResolverStatus.SkippedNotAssigned,
+        DependencyResolverStatus.Ignored, DependencyResolverStatus.FiltersDependencies
+    ];
 
     /// <summary>
     /// True when some manifest was not fully resolved; each such manifest is logged as a warning.
