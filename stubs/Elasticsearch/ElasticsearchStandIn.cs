@@ -1,7 +1,8 @@
 // Stand-in for an Elasticsearch 7 server: listens on a free port of 127.0.0.1 (Url) in this process, keeps the
 // documents indexed with POST/PUT <index>/_doc[/<id>] in memory, and answers <index patterns>/_search with the
 // documents of the matching indices that a query of term, terms and bool (filter/must/must_not) clauses selects,
-// "size" of them (default 10). "x.keyword" fields are read as "x". GET / answers the client's product check.
+// "size" of them (default 10), in the order of the first "sort" field (its text, "asc" or "desc") when one is given.
+// "x.keyword" fields are read as "x". GET / answers the client's product check.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -86,6 +87,13 @@ public sealed class ElasticsearchStandIn : IDisposable
         catch (NotSupportedException e)
         {
             return (400, new JsonObject { ["error"] = e.Message });
+        }
+
+        if (body["sort"] is JsonArray { Count: > 0 } sort && sort[0] is JsonObject { Count: 1 } first && first.First() is var (field, order))
+        {
+            var descending = (order is JsonObject options ? options["order"] : order)?.ToString() == "desc";
+            found = (descending ? found.OrderByDescending(d => Field(d.Source, field), StringComparer.Ordinal)
+                : found.OrderBy(d => Field(d.Source, field), StringComparer.Ordinal)).ToList();
         }
 
         var hits = found.Take(body["size"]?.GetValue<int>() ?? 10)

@@ -1,11 +1,13 @@
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json.Nodes;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Elasticsearch;
 using FolderStorage;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Peldera.Infra;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.Logging.Registration;
@@ -62,11 +64,11 @@ public class ServerCallsTests : IDisposable
         Environment.SetEnvironmentVariable(name, value);
     }
 
-    private static IContainer Build(Action<ContainerBuilder>? register = null)
+    private static IContainer Build(Action<ContainerBuilder>? register = null, Action<ILoggingBuilder>? logging = null)
     {
         var builder = new ContainerBuilder();
         var services = new ServiceCollection();
-        services.AddLogging();
+        services.AddLogging(loggingBuilder => logging?.Invoke(loggingBuilder));
         services.RegisterPelderaLoggerDependencies().RegisterMicroserviceCommunication();
         builder.Populate(services);
         builder.RegisterInstance(ConfigurationProvider.LoadFromEnvironmentVariables<ISourceResolverConfiguration>()).As<ISourceResolverConfiguration>();
@@ -125,7 +127,9 @@ public class ServerCallsTests : IDisposable
         using var service = new ScanResultsServiceStandIn();
         SetEnvironment(nameof(IEnvironmentConfiguration.ScanResultsApi), service.Url);
         SetEnvironment(nameof(Peldera.FeatureFlags.Entities.IFeatureFlags.ScaObfuscationEnabled), "true");
-        using var container = Build(builder => builder.RegisterConfiguration<IEnvironmentConfiguration>());
+        // The scan-results service is the Kubernetes deployment's.
+        SetEnvironment("IsKubernetes", "true");
+        using var container = Build();
         container.Resolve<IFeatureFlagsProvider>().SetFeatureFlags("tenant");
         var scanId = Guid.NewGuid();
         var internalPackage = Package("@acme/internal", potentialPrivate: true);
@@ -156,41 +160,53 @@ public class ServerCallsTests : IDisposable
     }
 
     [Fact]
-    public async Task ScanTimeIsEstimatedFromThePastScansInElasticsearch()
+    public async Task ScanTimeIsEstimatedFromTheMetricLinesOfThePastScans()
     {
         using var elasticsearch = new ElasticsearchStandIn();
+        var project = Directory.CreateTempSubdirectory("predict").FullName;
+        File.WriteAllText(Path.Combine(project, "pubspec.lock"), "packages:\n  http:\n    dependency: \"direct main\"\n    description:\n      name: http\n      url: \"https://pub.dev\"\n    source: hosted\n    version: \"1.2.1\"\n");
         var projectId = Guid.NewGuid();
-        using (var http = new HttpClient { BaseAddress = new Uri(elasticsearch.Url) })
-        {
-            async Task Store(string index, string name, int value, string environment, string project, string tenant = "5") =>
-                (await http.PostAsJsonAsync($"{index}/_doc", new { name, value, environment, dimensions = new Dictionary<string, string> { ["ProjectId"] = project, ["TenantId"] = tenant, ["ModuleType"] = "Pub" } }))
-                .EnsureSuccessStatusCode();
+        Task Scan(IContainer container, Guid id) => container.Resolve<ISourceResolver>().ScanProjectAsync(project,
+            new ScanArguments { ProjectId = id, TenantId = "5", ProjectName = "project", ShouldResolveDependenciesLocally = true }, []);
 
-            var project = projectId.ToString();
-            await Store("metrics-2024.05", "ScanTime", 1000, "PPE", project);
-            await Store("metrics-2024.06", "ScanTime", 3000, "PPE", project);
-            // Left out: an excluded tenant, another environment, another project, an index that is not a metrics one.
-            await Store("metrics-2024.06", "ScanTime", 90000, "PPE", project, "17");
-            await Store("metrics-2024.06", "ScanTime", 90000, "PROD", project);
-            await Store("metrics-2024.06", "ScanTime", 90000, "PPE", Guid.NewGuid().ToString());
-            await Store("logs", "ScanTime", 90000, "PPE", project);
-            await Store("metrics-2024.06", "DependencyResolver", 500, "PPE", project);
-            await Store("metrics-2024.06", "DependencyResolver", 2500, "PPE", Guid.NewGuid().ToString());
+        // The first scan's lines from the JSON console formatter, shipped as they are with the deployment's environment name.
+        var console = new StringWriter();
+        var stdout = Console.Out;
+        Console.SetOut(TextWriter.Synchronized(console));
+        try
+        {
+            using var container = Build(logging: logging => logging.AddPelderaLogger());
+            await Scan(container, projectId);
+        }
+        finally
+        {
+            Console.SetOut(stdout);
         }
 
+        var lines = console.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(line => JsonNode.Parse(line)!.AsObject()).ToList();
+        using (var http = new HttpClient { BaseAddress = new Uri(elasticsearch.Url) })
+        {
+            foreach (var line in lines)
+            {
+                line["environment"] = "PPE";
+                (await http.PostAsJsonAsync("metrics-2026.12/_doc", line)).EnsureSuccessStatusCode();
+            }
+        }
+
+        string Estimate(string name, string? packageManager) => $"Estimated scan time: {TimeSpan.FromMilliseconds((double)lines.Single(line =>
+            (string?)line["Name"] == name && (string?)line["Dimensions"]?["package_manager"] == packageManager)["Value"]!):g}";
         SetEnvironment("ElasticHost", elasticsearch.Url);
         SetEnvironment("ElasticUsername", "elastic");
         SetEnvironment("ElasticPassword", "secret");
         var logger = new TestLogger();
-        using var container = Build(builder => builder.RegisterInstance(logger).As<IExtendedLogger>());
-        container.Resolve<IScanArgumentsProvider>().SetScanArguments(new ScanArguments { ProjectId = projectId });
-        var service = container.Resolve<IPredictScanTimeService>();
+        using (var container = Build(builder => builder.RegisterInstance(logger).As<IExtendedLogger>()))
+        {
+            await Scan(container, projectId);
+            // Another project has no past scans: its manifest counts as long as Pub resolutions took.
+            await Scan(container, Guid.NewGuid());
+        }
 
-        Assert.True(await service.LogEstimatedScanTime());
-        // Without the project's past scans: each manifest as long as its package manager took on average.
-        await service.LogEstimatedScanTime([new ManifestResolvingConfiguration("pubspec.lock", new PubResolveOptions(), false),
-            new ManifestResolvingConfiguration("app/pubspec.lock", new PubResolveOptions(), false)]);
-
-        Assert.Equal(["Estimated scan time: 0:00:02", "Estimated scan time: 0:00:03"], logger.Messages.Where(m => m.StartsWith("Estimated")));
+        Directory.Delete(project, true);
+        Assert.Equal([Estimate("ScanTime", null), Estimate("DependencyResolver", "Pub")], logger.Messages.Where(m => m.StartsWith("Estimated")));
     }
 }

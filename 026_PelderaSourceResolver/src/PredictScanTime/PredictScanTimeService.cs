@@ -10,8 +10,8 @@ using Peldera.SourceResolver.PackageManagersDomain.Models;
 namespace Peldera.SourceResolver.PredictScanTime;
 
 /// <summary>
-/// Estimates a scan's duration from the execution-time metrics of past scans kept in Elasticsearch
-/// (this environment's, leaving out the excluded tenants), and logs it. Without a client nothing is
+/// Estimates a scan's duration from the latest execution-time metric lines of past scans kept in
+/// Elasticsearch (this environment's, leaving out the excluded tenants), and logs it. Without a client nothing is
 /// estimated.
 /// </summary>
 public sealed class PredictScanTimeService : IPredictScanTimeService
@@ -34,7 +34,7 @@ public sealed class PredictScanTimeService : IPredictScanTimeService
     /// </summary>
     public async Task<bool> LogEstimatedScanTime()
     {
-        var times = await GetPastValues("ScanTime", "ProjectId", _scanArguments.ProjectId.ToString());
+        var times = await GetPastValues("ScanTime", "project_id", _scanArguments.ProjectId.ToString());
         if (times.Count == 0)
         {
             return false;
@@ -52,7 +52,7 @@ public sealed class PredictScanTimeService : IPredictScanTimeService
         var estimate = 0.0;
         foreach (var moduleType in manifests.GroupBy(m => m.ResolveOptions.DependencyType.DependencyTypeToResolvingModuleType().ToString()))
         {
-            var times = await GetPastValues(FolderScanMeasuredActionNames.DependencyResolver, "ModuleType", moduleType.Key);
+            var times = await GetPastValues(FolderScanMeasuredActionNames.DependencyResolver, "package_manager", moduleType.Key);
             estimate += times.Count == 0 ? 0 : times.Average() * moduleType.Count();
         }
 
@@ -74,11 +74,12 @@ public sealed class PredictScanTimeService : IPredictScanTimeService
 
         var response = await _scaElasticClient.ElasticClient.SearchAsync<MetricDocument>(search => search
             .Size(PastMetrics)
+            .Sort(s => s.Descending("timestamp"))
             .Query(q => q.Bool(b => b
-                .Filter(f => f.Term("name.keyword", metricName),
+                .Filter(f => f.Term("Name.keyword", metricName),
                     f => f.Term("environment.keyword", _scaElasticClient.Environment),
-                    f => f.Term($"dimensions.{dimension}.keyword", value))
-                .MustNot(n => n.Terms(t => t.Field("dimensions.TenantId.keyword").Terms(_scaElasticClient.ExcludedTenants))))));
+                    f => f.Term($"Dimensions.{dimension}.keyword", value))
+                .MustNot(n => n.Terms(t => t.Field("Dimensions.tenant_id.keyword").Terms(_scaElasticClient.ExcludedTenants))))));
         if (!response.IsValid)
         {
             _logger.Warning($"Could not read past {metricName} metrics", response.OriginalException);
@@ -89,12 +90,15 @@ public sealed class PredictScanTimeService : IPredictScanTimeService
     }
 
     /// <summary>
-    /// A metric as indexed: its name, value (milliseconds) and dimensions.
+    /// A metric line as indexed: its name, value (milliseconds) and dimensions.
     /// </summary>
     public sealed class MetricDocument
     {
+        [PropertyName("Name")]
         public string Name { get; set; }
+        [PropertyName("Value")]
         public double Value { get; set; }
+        [PropertyName("Dimensions")]
         public Dictionary<string, string> Dimensions { get; set; }
     }
 }

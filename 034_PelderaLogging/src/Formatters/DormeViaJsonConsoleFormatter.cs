@@ -7,7 +7,8 @@ using Microsoft.Extensions.Options;
 namespace Peldera.Logging.Formatters;
 
 /// <summary>
-/// Writes one JSON object per line with timestamp, level, category, message and exception.
+/// Writes one JSON object per line with timestamp, level, category, message and exception; a metric
+/// line also carries the metric's Name, Value, Type and Dimensions.
 /// </summary>
 public class DormeViaJsonConsoleFormatter : ConsoleFormatter
 {
@@ -26,14 +27,23 @@ public class DormeViaJsonConsoleFormatter : ConsoleFormatter
             return;
         }
 
-        var line = JsonSerializer.Serialize(new
+        var fields = new Dictionary<string, object?>
         {
-            timestamp = DateTime.UtcNow.ToString("O"),
-            level = logEntry.LogLevel.ToString(),
-            category = logEntry.Category,
-            message,
-            exception = logEntry.Exception?.ToString()
-        });
+            ["timestamp"] = DateTime.UtcNow.ToString("O"),
+            ["level"] = logEntry.LogLevel.ToString(),
+            ["category"] = logEntry.Category,
+            ["message"] = message,
+            ["exception"] = logEntry.Exception?.ToString()
+        };
+        if (message.StartsWith("[METRIC]", StringComparison.Ordinal) && logEntry.State is IEnumerable<KeyValuePair<string, object?>> values)
+        {
+            foreach (var (key, value) in values.Where(v => v.Key != "{OriginalFormat}"))
+            {
+                fields.TryAdd(key, value);
+            }
+        }
+
+        var line = JsonSerializer.Serialize(fields);
         textWriter.WriteLine(line);
     }
 }

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.Logging.Metrics;
 using Peldera.Logging.Metrics.Extensions;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 
 namespace Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 
@@ -18,15 +19,17 @@ public interface IExecutionTimeCollector
 
 /// <summary>
 /// Runs the action and writes its duration, in milliseconds, as a metric through the logger,
-/// also when the action throws.
+/// also when the action throws; the metric carries the scan's project and tenant.
 /// </summary>
 public sealed class ExecutionTimeCollector : IExecutionTimeCollector
 {
     private readonly IExtendedLogger _logger;
+    private readonly IScanArgumentsProvider _scanArgumentsProvider;
 
-    public ExecutionTimeCollector(IExtendedLogger logger)
+    public ExecutionTimeCollector(IExtendedLogger logger, IScanArgumentsProvider scanArgumentsProvider)
     {
         _logger = logger;
+        _scanArgumentsProvider = scanArgumentsProvider;
     }
 
     public Task<T> CollectExecutionTimeAsync<T>(Func<Task<T>> action, string name) =>
@@ -50,7 +53,10 @@ public sealed class ExecutionTimeCollector : IExecutionTimeCollector
         }
         finally
         {
-            var metric = _logger.BuildMetric(name).WithMillisecondsValue(stopwatch.Elapsed);
+            var scanArguments = _scanArgumentsProvider.GetScanArguments();
+            var metric = _logger.BuildMetric(name).WithMillisecondsValue(stopwatch.Elapsed)
+                .WithDimension("ProjectId", scanArguments?.ProjectId.ToString())
+                .WithDimension("TenantId", scanArguments?.TenantId);
             foreach (var (key, value) in dimensions)
             {
                 metric.WithDimension(key, value);
