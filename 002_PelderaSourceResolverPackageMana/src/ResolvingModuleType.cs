@@ -15,7 +15,8 @@ public enum ResolvingModuleType
     LanguageScript,
     Pub,
     CocoaPods,
-    Gradle
+    Gradle,
+    ProductionModule
 }
 
 public static class ResolvingModuleTypeExtensions

@@ -1,15 +1,5 @@
 namespace Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 
-public sealed record ResolvedDependencyId(Guid NodeId, string Name, string Version);
-
-public sealed record ChildDependencyId(string Name, string Version);
-
-public sealed record ResolvedDependencyAdditionalData
-{
-    public string GroupId { get; init; }
-    public string ArtifactId { get; init; }
-}
-
 /// <summary>
 /// One package found for a manifest, with the flags the results are filtered and counted by.
 /// </summary>

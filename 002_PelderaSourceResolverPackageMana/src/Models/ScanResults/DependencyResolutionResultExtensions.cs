@@ -2,21 +2,6 @@ using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 
 namespace Peldera.SourceResolver.PackageManagersDomain.Models.ScanResults;
 
-// What the scan-results service is sent as a scan's evidences.
-
-public sealed record ManifestDto(string ManifestPath, string ResolvingModuleType, string DependencyResolverStatus,
-    string Message, int DependenciesCount);
-
-public sealed record FingerprintDto(long Size, string FilePath, string Type, string Value);
-
-public sealed record DependencyDto(Guid NodeId, string Name, string Version, IReadOnlyCollection<Guid> Children);
-
-public sealed class RiskReportWarningDto
-{
-    public string AffectedFile { get; set; }
-    public string WarningCode { get; set; }
-}
-
 public static class DependencyResolutionResultExtensions
 {
     /// <summary>

@@ -1,0 +1,7 @@
+namespace Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+
+public sealed record ResolvedDependencyAdditionalData
+{
+    public string GroupId { get; init; }
+    public string ArtifactId { get; init; }
+}

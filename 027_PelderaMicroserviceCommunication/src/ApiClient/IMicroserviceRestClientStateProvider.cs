@@ -1,0 +1,7 @@
+namespace Peldera.MicroserviceCommunication.ApiClient;
+
+public interface IMicroserviceRestClientStateProvider
+{
+    IMicroserviceRestClientState State { get; }
+    IMicroserviceRestClientStateProvider WithRetries(int retries);
+}

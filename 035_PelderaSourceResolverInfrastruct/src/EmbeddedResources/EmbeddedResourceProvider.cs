@@ -1,0 +1,5 @@
+namespace Peldera.SourceResolver.Infrastructure.EmbeddedResources;
+
+public sealed class EmbeddedResourceProvider : IEmbeddedResourceProvider
+{
+}

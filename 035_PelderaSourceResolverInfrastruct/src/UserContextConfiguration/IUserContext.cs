@@ -1,0 +1,8 @@
+namespace Peldera.SourceResolver.Infrastructure.UserContextConfiguration;
+
+/// <summary>
+/// Who the scan runs for.
+/// </summary>
+public interface IUserContext
+{
+}

@@ -1,0 +1,5 @@
+namespace Peldera.SourceResolver.Infrastructure.UserContextConfiguration;
+
+public sealed class UserContext : IUserContext
+{
+}
