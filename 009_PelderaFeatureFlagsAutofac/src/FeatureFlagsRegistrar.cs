@@ -13,7 +13,7 @@ public class FeatureFlagsRegistrar : Module
         builder.RegisterType<FeatureFlagsEvaluator>().As<IFeatureFlagsEvaluator>().SingleInstance();
         builder.RegisterType<FeatureFlagsEvaluationContextProvider>().As<IFeatureFlagsEvaluationContextProvider>().SingleInstance();
         var featureFlagsConfiguration = builder.RegisterConfiguration<IFeatureFlagsConfiguration>();
-        // Any strategy other than CxFf falls back to the Split modules.
+        // Any strategy other than Belvelio falls back to the Split modules.
         if (featureFlagsConfiguration.FeatureFlagStrategy == FeatureFlagStrategy.Belvelio)
         {
             builder.RegisterModule<CxFeatureFlagsRegistrar>();

@@ -7,7 +7,6 @@ namespace ImageResolver.Domain
     {
         public List<ContainerImage> ContainerImages { get; set; } = new();
         public List<ContainerPackage> ContainerPackages { get; set; } = new();
-        public string? Note { get; set; }
     }
 
     public class ContainerImage

@@ -16,7 +16,6 @@ public interface IImageSourceCodeResolver
 
 public class ImageSourceCodeResolver : IImageSourceCodeResolver
 {
-    private const string PackagesNotRead = "Packages inside the images were not read: that needs a container registry and a container engine, which are not available here.";
     private static readonly Regex Variable = new(@"\$\{(\w+)(?::?-([^}]*))?\}|\$(\w+)");
     private static readonly Regex YamlKey = new(@"^-?\s*(image|registry|repository|tag)\s*:\s*(.*?)\s*(#.*)?$");
 
@@ -39,7 +38,7 @@ public class ImageSourceCodeResolver : IImageSourceCodeResolver
                 var (name, tag) = SplitImage(g.Key);
                 return new ContainerImage { ImageName = name, ImageTag = tag, ImageLocations = g.Select(x => x.location).Distinct().ToList() };
             }).ToList();
-            var resolution = new ContainerResolution { ContainerImages = images, Note = images.Count > 0 ? PackagesNotRead : null };
+            var resolution = new ContainerResolution { ContainerImages = images };
             return Task.FromResult(new ContainerResolutionResult { IsValid = true, Result = resolution });
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)

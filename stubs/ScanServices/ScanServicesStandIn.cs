@@ -1,7 +1,7 @@
 // Stand-in for the delta-scan resolver service and the hash-matching service, on HttpListener. It reads the
 // resolver's own settings (environment variables BrimeDorDomain, DeltaScanResolverApi, DeltaScanResolverApiResource,
 // HashMatchingApi) and listens on their hosts, e.g. http://127.0.0.1:5380. Reference scans are kept in memory per
-// project and hash for the TTL they were posted with, and on-prem scans' links to cloud scans likewise. Hash
+// project and hash for the TTL they were posted with; on-prem scans' links to cloud scans are acknowledged. Hash
 // matching reads fingerprints.json in $SCAN_SERVICES_STUB_DATA (default <temp>/scan-services-stub):
 // {"<fingerprint value>": "<type>#-#<name>#-#<version>"}; a file matches a package when one of its fingerprints does.
 using System.Collections.Concurrent;
@@ -13,7 +13,6 @@ namespace ScanServices;
 
 public record ReferenceScan(Guid ScanId, DateTimeOffset CreationDateTime);
 public record ReferenceScanPost(Guid ScanId, bool IsOnPrem, int TtlInDays);
-public record ReferenceScanLink(Guid ScanId);
 public record Fingerprint(string Type, string Value);
 public record FileMetadata(string RelativePath, List<Fingerprint>? Fingerprints);
 public record PackageMatch(string PackageId, List<FileMetadata> FilesMetadata, double Certainty);
@@ -23,7 +22,6 @@ public sealed class ScanServicesStandIn : IDisposable
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
     private readonly HttpListener _listener = new();
     private readonly ConcurrentDictionary<string, (ReferenceScan Scan, DateTimeOffset ExpiresAt)> _references = new();
-    private readonly ConcurrentDictionary<Guid, Guid> _links = new();
     private readonly Regex _reference, _link, _match;
     private readonly string _dataFolder = Environment.GetEnvironmentVariable("SCAN_SERVICES_STUB_DATA") is { Length: > 0 } folder
         ? folder : Path.Combine(Path.GetTempPath(), "scan-services-stub");
@@ -73,7 +71,7 @@ public sealed class ScanServicesStandIn : IDisposable
             ("GET", { Success: true } m, _, _) => _references.TryGetValue(m.Groups[1].Value + "/" + m.Groups[2].Value, out var kept) &&
                                                  kept.ExpiresAt > DateTimeOffset.Now ? (200, kept.Scan) : (404, null),
             ("POST", { Success: true } m, _, _) => Post(m.Groups[1].Value + "/" + m.Groups[2].Value, Body<ReferenceScanPost>()),
-            ("PUT", _, { Success: true } m, _) => Link(Guid.Parse(m.Groups[1].Value), Body<ReferenceScanLink>()),
+            ("PUT", _, { Success: true }, _) => (200, (object?)null),
             ("POST", _, _, { Success: true }) => (200, Match(Body<List<FileMetadata>>())),
             _ => (404, (object?)null)
         };
@@ -86,12 +84,6 @@ public sealed class ScanServicesStandIn : IDisposable
     private (int, object?) Post(string key, ReferenceScanPost post)
     {
         _references[key] = (new ReferenceScan(post.ScanId, DateTimeOffset.Now), DateTimeOffset.Now.AddDays(post.TtlInDays));
-        return (200, null);
-    }
-
-    private (int, object?) Link(Guid onPremScanId, ReferenceScanLink link)
-    {
-        _links[onPremScanId] = link.ScanId;
         return (200, null);
     }
 

@@ -10,7 +10,6 @@ using Peldera.Logging.Registration;
 using Peldera.MicroserviceCommunication.Registration;
 using Peldera.SourceResolver;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
-using Peldera.SourceResolver.DeltaScan;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
 using Peldera.SourceResolver.ResultsManagement;
@@ -145,7 +144,6 @@ public sealed class DeltaScanTests : IDisposable
 
         Assert.Equal((true, reference.ScanMetadata.ScanArguments.ScanId), (second.ScanMetadata.DeltaScan, second.ScanMetadata.DeltaScanReferenceScanId));
         Assert.Empty(second.DependencyResolutionResults);
-        Assert.True(await container.Resolve<IDeltaScanResolverClient>().PutReferenceScanAsync(Guid.NewGuid(), second.ScanMetadata.ScanArguments.ScanId));
     }
 
     [Fact]

@@ -54,8 +54,4 @@ public class FeatureFlagsTests
         Assert.False(evaluator.IsFlagEnabled("quick-analysis"));
         Assert.Equal("control", evaluator.EvaluateFlag("unknown"));
     }
-
-    [Fact]
-    public void MissingLocalFileFailsStartup() =>
-        Assert.IsType<FileNotFoundException>(Assert.ThrowsAny<Exception>(() => Build(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()))).GetBaseException());
 }

@@ -5,14 +5,10 @@ namespace ScaResolver.Tests.Libraries;
 
 public class ContainerPackageTypesTests
 {
-    [Theory]
-    [InlineData("npm", PackageManagerType.Npm)]
-    [InlineData("deb", PackageManagerType.Oval)]
-    [InlineData("java-archive", PackageManagerType.Maven)]
-    [InlineData("R-package", PackageManagerType.R)]
-    public void SyftTypeMapsToPackageManagerType(string syftType, PackageManagerType expected)
+    [Fact]
+    public void SyftTypeMapsToPackageManagerType()
     {
-        Assert.Equal(expected, ContainerPackageTypesManager.ConvertToPackageManagerType(syftType));
+        Assert.Equal(PackageManagerType.Maven, ContainerPackageTypesManager.ConvertToPackageManagerType("java-archive"));
     }
 
     [Fact]

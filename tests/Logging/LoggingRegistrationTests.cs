@@ -9,7 +9,7 @@ namespace ScaResolver.Tests.Logging;
 public class LoggingRegistrationTests
 {
     [Fact]
-    public void L6_ExtendedLogger_InfoLine_ReachesLogFile()
+    public void ExtendedLoggerInfoLineReachesTheLogFile()
     {
         var logsDirectory = Path.Combine(Path.GetTempPath(), "peldera-logging-" + Guid.NewGuid().ToString("N"));
         try

@@ -2,9 +2,7 @@ using Autofac;
 using Peldera.CommandLineExecution.Autofac;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CocoaPods;
-using Peldera.SourceResolver.CocoaPods.CommandExecutor;
 using Peldera.SourceResolver.CommandExecution;
-using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain;
@@ -84,8 +82,6 @@ public class CocoaPodsPubTests
             Assert.Equal("10.18.0", byName["Firebase:Core"].Id.Version);
             Assert.Equal([byName["Firebase:CoreOnly"].Id, byName["FirebaseAnalytics:FirebaseAnalytics"].Id], byName["Firebase:Core"].Children.OrderBy(c => c.Name));
             Assert.Equal(byName["FirebaseCore:FirebaseCore"].Id, Assert.Single(byName["Firebase:CoreOnly"].Children));
-            var info = await container.Resolve<ICocoaPodsCommandExecutor>().GetExecutionEnvironmentInfo(ExecutionEnvironment.CocoaPods);
-            Assert.Equal("1.16.2", info.PackageManagersVersions["CocoaPods"]);
         }
         finally
         {

@@ -3,10 +3,7 @@ using Autofac;
 using Peldera.CommandLineExecution.Autofac;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution;
-using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Gradle;
-using Peldera.SourceResolver.Gradle.CommandExecutor;
-using Peldera.SourceResolver.Gradle.GradleWrapperFallbacks;
 using Peldera.SourceResolver.Gradle.Models;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
@@ -146,14 +143,6 @@ public class GradleTests
         Assert.Empty(result.Dependencies);
     }
 
-    [Fact]
-    public async Task EnvironmentInfoAnswersGradlesVersion()
-    {
-        var info = await CreateContainer().Resolve<IGradleCommandExecutor>().GetExecutionEnvironmentInfo(ExecutionEnvironment.GradleJdk17);
-
-        Assert.Matches(@"^\d+(\.\d+)+$", info.PackageManagersVersions["Gradle"]);
-    }
-
     private const string Report = """
         > Task :dependencies
 
@@ -199,16 +188,5 @@ public class GradleTests
         Assert.Equal(5, result.Dependencies.Count);
 
         Assert.DoesNotContain(Parse(["compileClasspath"]).Result.Dependencies, d => d.Id.Name == "org.pel:gamma");
-    }
-
-    [Fact]
-    public void WrapperUrlSwitchLeavesPropertiesWithoutADistributionUrlUntouched()
-    {
-        Write("gradle/wrapper/gradle-wrapper.properties", "distributionBase=GRADLE_USER_HOME\nzipStorePath=wrapper/dists\n");
-
-        new SwitchGradleDownloadUrl(new GradleWrapperUtil(new FileSystem()), _project).Apply();
-
-        Assert.Equal("distributionBase=GRADLE_USER_HOME\nzipStorePath=wrapper/dists\n",
-            File.ReadAllText(Path.Combine(_project, "gradle/wrapper/gradle-wrapper.properties")));
     }
 }

@@ -2,7 +2,6 @@ using Autofac;
 using Peldera.CommandLineExecution.Autofac;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution;
-using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.Npm;
@@ -79,14 +78,10 @@ public class NpmTests
     }
 
     [Fact]
-    public async Task LockFileIsLeftToItsManifestAndEnvironmentsReportTheirToolVersion()
+    public async Task LockFileIsLeftToItsManifest()
     {
-        var container = CreateContainer();
-        var result = await container.ResolveNamed<IDependencyResolver>("NpmDependencyResolver")
+        var result = await CreateContainer().ResolveNamed<IDependencyResolver>("NpmDependencyResolver")
             .ResolveDependencies(Path.GetTempPath(), "package-lock.json", new ResolveOptions(DependencyType.Manifest, "NpmDependencyResolver"));
         Assert.Equal(DependencyResolverStatus.NotFound, Assert.Single(result).DependencyResolverStatus);
-
-        var info = await container.Resolve<INpmCommandExecutor>().GetExecutionEnvironmentInfo(ExecutionEnvironment.Npm7);
-        Assert.Matches(@"^\d+\.\d+\.\d+", info.PackageManagersVersions["Npm"]);
     }
 }

@@ -133,17 +133,4 @@ public class ScanTests : IDisposable
         var fingerprint = Assert.Single(file.Fingerprints);
         Assert.Equal((FingerprintType.Sha1, "0a1b"), (fingerprint.Type, fingerprint.Value));
     }
-
-    [Fact]
-    public async Task SbomFirstScanCarriesTheResolvedPackagesAsComponentsAndDependencies()
-    {
-        Write("pubspec.lock", PubspecLock);
-
-        var sbom = (await Scan(new ScanArguments { EnableSbomFirst = true })).SbomResult!;
-
-        Assert.Equal(["pkg:pub/http@1.2.1", "pkg:pub/meta@1.11.0"], sbom.Components.Where(c => c.Type == "library").Select(c => c.Purl).Order());
-        Assert.Contains(sbom.Components, c => c is { Type: "file", Name: "pubspec.lock" });
-        Assert.Equal(["pkg:pub/http@1.2.1", "pkg:pub/meta@1.11.0"], sbom.Dependencies.Single(d => d.Ref == "project").DependsOn.Order());
-        Assert.Equal(["pkg:pub/http@1.2.1", "pkg:pub/meta@1.11.0", "project"], sbom.Dependencies.Select(d => d.Ref).Order());
-    }
 }

@@ -15,8 +15,6 @@ public sealed class SwitchGradleDownloadUrl(GradleWrapperUtil util, string proje
     public void Apply()
     {
         var (distributionUrl, index) = util.GetDistributionUrlEntry(projectRoot);
-        // Without a distributionUrl line there is no line to replace (index 0 is the first line).
-        if (distributionUrl is null) return;
 
         string zipFileName;
         if (string.IsNullOrEmpty(gradleVersion))

@@ -145,8 +145,8 @@ internal sealed class RequirementsResolution : IPipResolutionService
             .FirstOrDefaultAsync(installResult => installResult.Result.IsSuccess,
                 _cancellationToken.ScanCombinedCancellationToken);
 
-        // When no strategy succeeds, the last failure is not the result; this rethrows the
-        // exception of the last strategy tried, if any.
+        // When no strategy succeeds, this rethrows the exception of the last strategy tried, if
+        // any.
         if (installationResult == null && lastResult?.Exception != null)
         {
             throw lastResult.Exception;
