@@ -5,7 +5,6 @@ namespace ScaResolver.Tests;
 /// </summary>
 public static class StubFolders
 {
-    public static string Folder(string name) => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs", name));
-
-    public static string OnPath(string name) => $"{Folder(name)}:{Environment.GetEnvironmentVariable("PATH")}";
+    public static string OnPath(string name) =>
+        $"{Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs", name))}:{Environment.GetEnvironmentVariable("PATH")}";
 }

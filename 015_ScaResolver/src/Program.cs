@@ -367,7 +367,7 @@ public static class Program
 		// is 8, not 6.
 		if (PolicyViolationCalculator.ShouldBreakBuild(reportResult.PolicyEvaluation))
 		{
-			List<PolicyDto> policies = reportResult.PolicyEvaluation.Where((PolicyDto p) => p.IsViolated && (p.Actions?.BreakBuild ?? false)).ToList();
+			List<PolicyDto> policies = reportResult.PolicyEvaluation.Where(PolicyViolationCalculator.BreaksBuild).ToList();
 			// The wording follows the count. For example, one breaking policy gives "Policy
 			// violated!" and two give "Policies violated!".
 			string policyWord = ((policies.Count > 1) ? "policies" : "policy");

@@ -27,7 +27,6 @@ namespace ScaResolver.Tests.Sandboxes;
 [Collection("Environment")]
 public class SandboxTests : IDisposable
 {
-    private static readonly string Tools = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/ContainerTools"));
     private readonly string _project = Directory.CreateTempSubdirectory("sandbox").FullName;
     private readonly string _state = Directory.CreateTempSubdirectory("container-tools").FullName;
     private readonly Dictionary<string, string?> _saved = new();
@@ -37,7 +36,7 @@ public class SandboxTests : IDisposable
 
     public SandboxTests()
     {
-        Set("PATH", $"{Tools}:{Environment.GetEnvironmentVariable("PATH")}");
+        Set("PATH", StubFolders.OnPath("ContainerTools"));
         Set("CONTAINER_TOOLS_STATE", _state);
         Set("ScaSecureSandbox", "true");
         Set("NpmImage", "node:20");

@@ -18,9 +18,9 @@ public class OnlineUploadTests : IDisposable
 
     public OnlineUploadTests()
     {
-        Write("project/pubspec.lock", "packages:\n  http:\n    dependency: \"direct main\"\n    description:\n      name: http\n      url: \"https://pub.dev\"\n    source: hosted\n    version: \"1.2.1\"\n");
+        Write("project/pubspec.lock", ProgramTests.PubspecLock);
         Write("project/ios/Podfile", "pod 'Kingfisher'\n");
-        Write("project/ios/Podfile.lock", "PODS:\n  - Alamofire (5.8.1)\n  - Kingfisher (7.10.0):\n    - Alamofire\n\nDEPENDENCIES:\n  - Kingfisher\n\nCOCOAPODS: 1.16.2\n");
+        Write("project/ios/Podfile.lock", ProgramTests.PodfileLock);
     }
 
     public void Dispose() => Directory.Delete(_root, true);

@@ -46,12 +46,14 @@ public class ProgramTests : IDisposable
     private (int ExitCode, string Output) Offline(Dictionary<string, string>? environment, params string[] args) =>
         Run(environment, ["offline", "-s", Project, "-n", "demo", "-r", Path.Combine(_root, "result.json"), .. args]);
 
-    private const string PubspecLock = "packages:\n  http:\n    dependency: \"direct main\"\n    description:\n      name: http\n      url: \"https://pub.dev\"\n    source: hosted\n    version: \"1.2.1\"\nsdks:\n  dart: \">=3.3.0 <4.0.0\"\n";
+    internal const string PubspecLock = "packages:\n  http:\n    dependency: \"direct main\"\n    description:\n      name: http\n      url: \"https://pub.dev\"\n    source: hosted\n    version: \"1.2.1\"\nsdks:\n  dart: \">=3.3.0 <4.0.0\"\n";
+
+    internal const string PodfileLock = "PODS:\n  - Alamofire (5.8.1)\n  - Kingfisher (7.10.0):\n    - Alamofire\n\nDEPENDENCIES:\n  - Kingfisher\n\nCOCOAPODS: 1.16.2\n";
 
     private void WritePods()
     {
         Write("project/ios/Podfile", "pod 'Kingfisher'\n");
-        Write("project/ios/Podfile.lock", "PODS:\n  - Alamofire (5.8.1)\n  - Kingfisher (7.10.0):\n    - Alamofire\n\nDEPENDENCIES:\n  - Kingfisher\n\nCOCOAPODS: 1.16.2\n");
+        Write("project/ios/Podfile.lock", PodfileLock);
     }
 
     [Fact]

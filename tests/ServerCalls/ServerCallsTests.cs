@@ -164,7 +164,7 @@ public class ServerCallsTests : IDisposable
     {
         using var elasticsearch = new ElasticsearchStandIn();
         var project = Directory.CreateTempSubdirectory("predict").FullName;
-        File.WriteAllText(Path.Combine(project, "pubspec.lock"), "packages:\n  http:\n    dependency: \"direct main\"\n    description:\n      name: http\n      url: \"https://pub.dev\"\n    source: hosted\n    version: \"1.2.1\"\n");
+        File.WriteAllText(Path.Combine(project, "pubspec.lock"), ScaResolver.ProgramTests.PubspecLock);
         var projectId = Guid.NewGuid();
         Task Scan(IContainer container, Guid id) => container.Resolve<ISourceResolver>().ScanProjectAsync(project,
             new ScanArguments { ProjectId = id, TenantId = "5", ProjectName = "project", ShouldResolveDependenciesLocally = true }, []);

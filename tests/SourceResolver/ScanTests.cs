@@ -86,7 +86,7 @@ public class ScanTests : IDisposable
     public async Task ScanResolvesEveryManifestButTheExcludedOne()
     {
         Write("pubspec.lock", PubspecLock);
-        Write("ios/Podfile.lock", "PODS:\n  - Alamofire (5.8.1)\n  - Kingfisher (7.10.0):\n    - Alamofire\n\nDEPENDENCIES:\n  - Kingfisher\n\nCOCOAPODS: 1.16.2\n");
+        Write("ios/Podfile.lock", ScaResolver.ProgramTests.PodfileLock);
         Write("ios/Podfile", "pod 'Kingfisher'\n");
         Write("vendor/pubspec.lock", PubspecLock.Replace("1.2.1", "0.13.0"));
         var result = await Scan(new ScanArguments { ExcludePatterns = new ScanFilePattern("vendor/**") });

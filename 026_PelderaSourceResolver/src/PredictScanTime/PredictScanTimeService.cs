@@ -90,15 +90,11 @@ public sealed class PredictScanTimeService : IPredictScanTimeService
     }
 
     /// <summary>
-    /// A metric line as indexed: its name, value (milliseconds) and dimensions.
+    /// A metric line as indexed: its value (milliseconds).
     /// </summary>
     public sealed class MetricDocument
     {
-        [PropertyName("Name")]
-        public string Name { get; set; }
         [PropertyName("Value")]
         public double Value { get; set; }
-        [PropertyName("Dimensions")]
-        public Dictionary<string, string> Dimensions { get; set; }
     }
 }

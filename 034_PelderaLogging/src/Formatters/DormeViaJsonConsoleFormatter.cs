@@ -22,7 +22,8 @@ public class DormeViaJsonConsoleFormatter : ConsoleFormatter
     public override void Write<TState>(in LogEntry<TState> logEntry, IExternalScopeProvider? scopeProvider, TextWriter textWriter)
     {
         var message = logEntry.Formatter(logEntry.State, logEntry.Exception);
-        if (!_options.WriteMetrics && message.StartsWith("[METRIC]", StringComparison.Ordinal))
+        var isMetric = message.StartsWith("[METRIC]", StringComparison.Ordinal);
+        if (!_options.WriteMetrics && isMetric)
         {
             return;
         }
@@ -35,7 +36,7 @@ public class DormeViaJsonConsoleFormatter : ConsoleFormatter
             ["message"] = message,
             ["exception"] = logEntry.Exception?.ToString()
         };
-        if (message.StartsWith("[METRIC]", StringComparison.Ordinal) && logEntry.State is IEnumerable<KeyValuePair<string, object?>> values)
+        if (isMetric && logEntry.State is IEnumerable<KeyValuePair<string, object?>> values)
         {
             foreach (var (key, value) in values.Where(v => v.Key != "{OriginalFormat}"))
             {
