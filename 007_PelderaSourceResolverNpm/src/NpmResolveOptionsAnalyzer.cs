@@ -171,13 +171,14 @@ public sealed class NpmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
 
                 // Under a Lerna root with hoisting, or a workspace root that has yarn.lock, the
                 // child manifests are resolved through the root. They are marked to ignore and
-                // dropped from the list.
+                // dropped from the list. A child's folder is the root's folder or lies under it, so
+                // a sibling whose name only begins with the root folder's name is kept.
                 if ((lernaConfigExists && _scanArguments.ShouldUseHoistFlagWhenUseLerna) ||
                     (hasWorkspaces && ExistsYarnLockInDirectory(workingDirectory)))
                 {
                     var ignoreRelatedPackageJsons = packageJsons.Where(s => !s.EqualsIgnoreCase(currentPackageJson))
-                        .Where(s => (_fileSystem.Path.GetDirectoryName(s) ?? string.Empty).StartsWith(
-                            _fileSystem.Path.GetDirectoryName(currentPackageJson) ?? string.Empty)).ToList();
+                        .Where(s => currentPackageJsonFolder.Length == 0 || $"{_fileSystem.Path.GetDirectoryName(s)}{_fileSystem.Path.DirectorySeparatorChar}".StartsWith(
+                            $"{currentPackageJsonFolder}{_fileSystem.Path.DirectorySeparatorChar}")).ToList();
                     dependencyResolutionConfiguration.IgnoreFiles.AddRange(ignoreRelatedPackageJsons);
                     foreach (var json in ignoreRelatedPackageJsons)
                         packageJsons.Remove(json);

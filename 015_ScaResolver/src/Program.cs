@@ -648,7 +648,9 @@ public static class Program
 		// This walks the arguments and carries a flag that says the next one is a password value.
 		// For example, "-p secret" is logged as "[-p ************* ]". The flag is set by matching
 		// an option's short or long name after its leading dashes are trimmed. A value attached to
-		// its option with "=" does not match an option name, so it is not masked.
+		// its option with "=" is masked in place: "--password=secret" is logged as
+		// "--password=*************".
+		Func<string, bool> isPasswordOption = (string option) => passwordOptionAttributes.Any((OptionAttribute x) => x.ShortName.EqualsIgnoreCase(option.Trim().TrimStart('-')) || x.LongName.EqualsIgnoreCase(option.Trim().TrimStart('-')));
 		string sanitizedArgs = args.Aggregate<string, (StringBuilder sanitizedArgsBuilder, bool skipSanitization)>((new StringBuilder("["), false), delegate((StringBuilder sanitizedArgsBuilder, bool skipSanitization) aggr, string arg)
 		{
 			StringBuilder sanitizedArgsBuilder = aggr.sanitizedArgsBuilder;
@@ -656,7 +658,12 @@ public static class Program
 			{
 				return (sanitizedArgsBuilder.Append("************* "), false);
 			}
-			return (sanitizedArgsBuilder.Append(arg).Append(' '), passwordOptionAttributes.Any((OptionAttribute x) => x.ShortName.EqualsIgnoreCase(arg.Trim().TrimStart('-')) || x.LongName.EqualsIgnoreCase(arg.Trim().TrimStart('-'))));
+			int equalsIndex = arg.IndexOf('=');
+			if (equalsIndex > 0 && isPasswordOption(arg.Substring(0, equalsIndex)))
+			{
+				return (sanitizedArgsBuilder.Append(arg, 0, equalsIndex + 1).Append("************* "), false);
+			}
+			return (sanitizedArgsBuilder.Append(arg).Append(' '), isPasswordOption(arg));
 		}).sanitizedArgsBuilder.Append(']').ToString();
 		Assembly entryAssembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
 		string executableLocation = Path.Combine(AppContext.BaseDirectory, entryAssembly.ManifestModule.ScopeName);

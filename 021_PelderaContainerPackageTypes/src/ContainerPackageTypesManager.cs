@@ -9,7 +9,7 @@ public static class ContainerPackageTypesManager
     /// <summary>
     /// Returns null when the input is null or not a key in SyftTypeMap, so callers can tell "not
     /// recognised" apart from the Unsupported category. Recognised types that have no category
-    /// still come back as Unsupported, for example "wordpress-plugin" or "UnknownPackage".
+    /// still come back as Unsupported, for example "UnknownPackage".
     /// </summary>
     public static PackageManagerType? ConvertToPackageManagerType(
         string? rawSyftPackageType)

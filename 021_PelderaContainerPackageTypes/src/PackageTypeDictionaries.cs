@@ -80,7 +80,7 @@ public static class PackageTypeDictionaries
                 SyftPackageType.TerraformPkg =>
                     PackageManagerType.Terraform,
                 SyftPackageType.WordpressPluginPkg =>
-                    PackageManagerType.Unsupported,
+                    PackageManagerType.WordpressPlugin,
                 SyftPackageType.HomebrewPkg =>
                     PackageManagerType.Homebrew,
                 SyftPackageType.UnknownPkg =>

@@ -341,6 +341,13 @@ internal abstract class PipResolveOptionsAnalyzerBase : IResolveOptionsAnalyzer
                 continue;
             }
 
+            // A file already listed is not read again, so files that reference each other end
+            // the recursion.
+            if (referencedFiles.Contains(referencedRelativeFilePath))
+            {
+                continue;
+            }
+
             referencedFiles.Add(referencedRelativeFilePath);
             referencedFiles = await CheckForReferencedFiles(referencedRelativeFilePath, baseDirectory, referencedFiles);
         }

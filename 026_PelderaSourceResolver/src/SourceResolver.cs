@@ -63,8 +63,8 @@ public sealed class SourceResolver : ISourceResolver
         _scanSettingsBuilder.SetupScan(scanArguments);
 
         var (userContext, projectContext) = await _scanSettingsBuilder.InitializeContexts(scanArguments, privateDependencyInfo, projectPath);
-        // Contexts are set before the try blocks, but only the second try's finally clears them;
-        // an exception thrown in InitializeContexts leaves no contexts set.
+        // Contexts are set before the try blocks; a cancellation in the first or anything in the
+        // second clears them. An exception thrown in InitializeContexts leaves no contexts set.
         _scanSettingsBuilder.SetupScanContexts(projectContext, userContext);
 
         // Recording tool versions is best effort: any failure other than cancellation is logged
@@ -87,6 +87,11 @@ public sealed class SourceResolver : ISourceResolver
         catch (Exception ex) when(ex is not OperationCanceledException)
         {
             _logger.Error("Unable to check execution environments info.", ex);
+        }
+        catch (OperationCanceledException)
+        {
+            _scanSettingsBuilder.CleanScanContexts();
+            throw;
         }
 
         try

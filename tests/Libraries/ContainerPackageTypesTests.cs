@@ -5,10 +5,12 @@ namespace ScaResolver.Tests.Libraries;
 
 public class ContainerPackageTypesTests
 {
-    [Fact]
-    public void SyftTypeMapsToPackageManagerType()
+    [Theory]
+    [InlineData("java-archive", PackageManagerType.Maven)]
+    [InlineData("wordpress-plugin", PackageManagerType.WordpressPlugin)]
+    public void SyftTypeMapsToPackageManagerType(string syftType, PackageManagerType expected)
     {
-        Assert.Equal(PackageManagerType.Maven, ContainerPackageTypesManager.ConvertToPackageManagerType("java-archive"));
+        Assert.Equal(expected, ContainerPackageTypesManager.ConvertToPackageManagerType(syftType));
     }
 
     [Fact]

@@ -44,7 +44,7 @@ public class GradleTests
             $"<version>{version}</version><packaging>pom</packaging><dependencies>{dependencyXml}</dependencies></project>");
     }
 
-    private sealed class NoStoreScanFiles : IStoreScanFiles
+    internal sealed class NoStoreScanFiles : IStoreScanFiles
     {
         public Task Store(string workingDirectory, IScanArguments scanArguments, IEnumerable<string> filesRelativePaths) =>
             Task.CompletedTask;

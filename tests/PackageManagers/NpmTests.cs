@@ -10,6 +10,7 @@ using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+using Peldera.SourceResolver.PackageManagersDomain.StoreScanFiles;
 using ScaResolver.Tests.Libraries;
 using Xunit;
 
@@ -26,6 +27,7 @@ public class NpmTests
         builder.RegisterType<LocalCommandExecutor>().As<ICommandExecutor>();
         builder.RegisterLocalCommandLineService();
         builder.RegisterInstance(new TestLogger()).As<IExtendedLogger>();
+        builder.RegisterType<GradleTests.NoStoreScanFiles>().As<IStoreScanFiles>();
         var container = builder.Build();
         container.Resolve<IScanArgumentsProvider>().SetScanArguments(new ScanArguments { ShouldResolvePartialResults = partialResults });
         return container;
@@ -75,6 +77,24 @@ public class NpmTests
         Assert.Equal(DependencyResolverStatus.PartialSuccess, result.DependencyResolverStatus);
         var declared = Assert.Single(result.Dependencies);
         Assert.Equal(("@peldera-sca-test/no-such-package", "^1.0.0", true), (declared.Id.Name, declared.Id.Version, declared.IsDirect));
+    }
+
+    [Fact]
+    public async Task WorkspaceRootLeavesOutItsChildrenButNotASiblingWhoseNameBeginsLikeIts()
+    {
+        var directory = Directory.CreateTempSubdirectory("npm-").FullName;
+        foreach (var (path, content) in new[] { ("app/package.json", """{"name":"root","private":true,"workspaces":["packages/*"]}"""),
+                     ("app/yarn.lock", ""), ("app/packages/a/package.json", """{"name":"a"}"""), ("app2/package.json", """{"name":"app2"}""") })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(directory, path))!);
+            File.WriteAllText(Path.Combine(directory, path), content);
+        }
+
+        var configuration = await CreateContainer().Resolve<IResolveOptionsAnalyzer>()
+            .GenerateResolveOptions(["app/package.json", "app/packages/a/package.json", "app2/package.json"], directory);
+
+        Assert.Equal(["app/packages/a/package.json"], configuration.IgnoreFiles);
+        Assert.Equal(["app/package.json", "app2/package.json"], configuration.FileResolveConfigurations.Keys.Order());
     }
 
     [Fact]

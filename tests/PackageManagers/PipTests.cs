@@ -9,6 +9,7 @@ using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+using Peldera.SourceResolver.PackageManagersDomain.StoreScanFiles;
 using Peldera.SourceResolver.Pip;
 using ScaResolver.Tests.Libraries;
 using Xunit;
@@ -73,7 +74,32 @@ public class PipTests
         Assert.Empty(result.Dependencies);
     }
 
+    [Fact]
+    public async Task RequirementsFilesThatReferenceEachOtherAreEachListedOnce()
+    {
+        File.WriteAllText(Path.Combine(_project, "requirements.txt"), "-r requirements-dev.txt\npelalpha\n");
+        File.WriteAllText(Path.Combine(_project, "requirements-dev.txt"), "-r requirements.txt\n");
+        var container = CreateContainer();
+        container.Resolve<IScanArgumentsProvider>().SetScanArguments(new ScanArguments());
+        var configuration = await container.Resolve<IResolveOptionsAnalyzer>()
+            .GenerateResolveOptions(["requirements.txt", "requirements-dev.txt"], _project).WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.Equal(["requirements-dev.txt", "requirements.txt"], configuration.FileResolveConfigurations.Keys.Order());
+    }
+
     private async Task<DependencyResolutionResult> Resolve(string resolverName, string manifest)
+    {
+        var container = CreateContainer();
+        var scanArguments = new ScanArguments();
+        container.Resolve<IScanArgumentsProvider>().SetScanArguments(scanArguments);
+        container.Resolve<IProjectContextProvider>().SetProjectContext(new ProjectContext(_project,
+            Directory.CreateTempSubdirectory("pip-temp").FullName, scanArguments, new PrivateDependencyInfo()));
+
+        var resolver = container.ResolveNamed<IDependencyResolver>(resolverName);
+        return Assert.Single(await resolver.ResolveDependencies(_project, manifest, new PipResolveOptions(resolverName)));
+    }
+
+    private static IContainer CreateContainer()
     {
         var builder = new ContainerBuilder();
         builder.RegisterModule<PipRegistrarModule>();
@@ -83,14 +109,8 @@ public class PipTests
         builder.RegisterType<LocalCommandExecutor>().As<ICommandExecutor>();
         builder.RegisterInstance(new TestLogger()).As<IExtendedLogger>();
         builder.Register(_ => CancellationToken.None);
-        var container = builder.Build();
-        var scanArguments = new ScanArguments();
-        container.Resolve<IScanArgumentsProvider>().SetScanArguments(scanArguments);
-        container.Resolve<IProjectContextProvider>().SetProjectContext(new ProjectContext(_project,
-            Directory.CreateTempSubdirectory("pip-temp").FullName, scanArguments, new PrivateDependencyInfo()));
-
-        var resolver = container.ResolveNamed<IDependencyResolver>(resolverName);
-        return Assert.Single(await resolver.ResolveDependencies(_project, manifest, new PipResolveOptions(resolverName)));
+        builder.RegisterType<GradleTests.NoStoreScanFiles>().As<IStoreScanFiles>();
+        return builder.Build();
     }
 
     internal static void Wheel(string folder, string name, string version, params string[] requires)

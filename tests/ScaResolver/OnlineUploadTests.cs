@@ -87,13 +87,13 @@ public class OnlineUploadTests : IDisposable
     [Fact]
     public void DisabledCloudAnalysisSavesTheEvidenceWithoutSignInOrUpload()
     {
-        var evidence = Path.Combine(_root, "evidence.json");
-
-        var (exitCode, output) = Online("-l", "--save-evidence-path", evidence);
+        // Bare file names: both files go to the working folder.
+        var (exitCode, output) = Online("-l", "--save-evidence-path", "evidence.json", "--enable-container-scan", "--containers-result-path", "containers.json");
 
         Assert.Equal(0, exitCode);
         Assert.Contains("were not analyzed in the cloud", output);
-        Assert.Equal(3, JObject.Parse(File.ReadAllText(evidence))["DependencyResolutionResults"]!.Count());
+        Assert.Equal(3, JObject.Parse(File.ReadAllText(Path.Combine(_root, "evidence.json")))["DependencyResolutionResults"]!.Count());
+        Assert.True(File.Exists(Path.Combine(_root, "containers.json")));
         Assert.False(Directory.Exists(Cloud));
     }
 

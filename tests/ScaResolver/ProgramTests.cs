@@ -44,7 +44,7 @@ public class ProgramTests : IDisposable
     }
 
     private (int ExitCode, string Output) Offline(Dictionary<string, string>? environment, params string[] args) =>
-        Run(environment, ["offline", "-s", Project, "-n", "demo", "-r", Path.Combine(_root, "result.json"), .. args]);
+        Run(environment, ["offline", "-s", "project", "-n", "demo", "-r", Path.Combine(_root, "result.json"), .. args]);
 
     internal const string PubspecLock = "packages:\n  http:\n    dependency: \"direct main\"\n    description:\n      name: http\n      url: \"https://pub.dev\"\n    source: hosted\n    version: \"1.2.1\"\nsdks:\n  dart: \">=3.3.0 <4.0.0\"\n";
 
@@ -155,10 +155,13 @@ public class ProgramTests : IDisposable
         Write("sast/127.0.0.1/projects.json", """[{"Id":7,"Name":"web"}]""");
         var results = File.ReadAllText(Write("sast/127.0.0.1/7/results.xml", "<results project=\"web\"><query name=\"SQL_Injection\"/></results>"));
 
-        var (exitCode, _) = Offline(new() { ["SAST_STUB_DATA"] = Path.Combine(_root, "sast") }, "--sast-server", "http://127.0.0.1:8080",
-            "--sast-username", "user", "--sast-password", "secret", "--sast-project-name", "web", "--sast-result-path", Path.Combine(_root, "sast.json"));
+        var (exitCode, output) = Offline(new() { ["SAST_STUB_DATA"] = Path.Combine(_root, "sast") }, "--sast-server", "http://127.0.0.1:8080",
+            "--sast-username", "user", "--sast-password=s3cr3t-pw", "--sast-project-name", "web", "--sast-result-path", Path.Combine(_root, "sast.json"), "--log-level", "debug");
 
         Assert.Equal(0, exitCode);
+        // The debug log of the command line masks a password given with "=".
+        Assert.Contains("--sast-password=*************", output);
+        Assert.DoesNotContain("s3cr3t-pw", output);
         Assert.Equal(results, File.ReadAllText(Path.Combine(_root, "sast.json")));
     }
 }

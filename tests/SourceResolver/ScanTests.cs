@@ -99,6 +99,20 @@ public class ScanTests : IDisposable
         Assert.Equal(["ios/Podfile", "ios/Podfile.lock", "pubspec.lock"], _container.Resolve<IManifestFilesContextProvider>().GetManifests().Select(m => m.RelativePath));
     }
 
+    [Theory]
+    [InlineData(false, "latest/pubspec.lock FullResults http False, test/pubspec.lock FullResults http True")]
+    [InlineData(true, "latest/pubspec.lock FullResults http False, test/pubspec.lock FiltersDependencies ")]
+    public async Task OnlyManifestsInATestFolderAreTestManifests(bool ignoreTestDependencies, string expected)
+    {
+        Write("latest/pubspec.lock", ScaResolver.ProgramTests.PubspecLock);
+        Write("test/pubspec.lock", ScaResolver.ProgramTests.PubspecLock);
+
+        var result = await Scan(new ScanArguments { IgnoreTestDependencies = ignoreTestDependencies });
+
+        Assert.Equal(expected, string.Join(", ", result.DependencyResolutionResults.OrderBy(r => r.PackageManagerFile).Select(r =>
+            $"{r.PackageManagerFile} {r.DependencyResolverStatus} {string.Join(" ", r.Dependencies.Select(d => $"{d.Id.Name} {d.IsTestDependency}"))}")));
+    }
+
     private static IEnumerable<string> Packages(SourceResolverResult result, string manifest) =>
         result.DependencyResolutionResults.Single(r => r.PackageManagerFile == manifest).Dependencies.Select(d => $"{d.Id.Name} {d.Id.Version}").Order();
 

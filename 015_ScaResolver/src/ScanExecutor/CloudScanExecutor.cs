@@ -136,8 +136,8 @@ public sealed class CloudScanExecutor
         var scanId = scaAppResult.ScanId;
 
         // The report summary, warnings, link and policy are fetched only when the service returns
-        // an Offline status. Every other status returns the analysis result as it came back.
-        if (scaAppResult.ScanStatusCode != ScanStatusCode.Offline) return scaAppResult;
+        // a Success status. Every other status returns the analysis result as it came back.
+        if (scaAppResult.ScanStatusCode != ScanStatusCode.Success) return scaAppResult;
 
         scaAppResult.RiskReportSummary = await _scaAppClient.GetRiskReportSummaryAsync(scaAppResult.RiskReportId);
         scaAppResult.RiskReportWarnings = await _scaAppClient.GetRiskReportWarningsAsync(scaAppResult.RiskReportId);
@@ -241,8 +241,8 @@ public sealed class CloudScanExecutor
         var scanId= scaAppResult.ScanId;
 
         // Same rule as the live scan: the report details are only filled in when the status is
-        // Offline.
-        if (scaAppResult.ScanStatusCode != ScanStatusCode.Offline) return scaAppResult;
+        // Success.
+        if (scaAppResult.ScanStatusCode != ScanStatusCode.Success) return scaAppResult;
 
         scaAppResult.RiskReportSummary = await _scaAppClient.GetRiskReportSummaryAsync(scaAppResult.RiskReportId);
         scaAppResult.RiskReportWarnings = await _scaAppClient.GetRiskReportWarningsAsync(scaAppResult.RiskReportId);
@@ -339,7 +339,7 @@ public sealed class CloudScanExecutor
             var directory = Path.GetDirectoryName(saveEvidencePath);
             // GetDirectoryName returns null for a root path and an empty string for a bare file
             // name, so both checks are needed before creating the directory.
-            if (directory != null && !Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
             await _customConverter.SerializeToJsonFile(sourceResolverResult, saveEvidencePath);
         }
@@ -358,7 +358,7 @@ public sealed class CloudScanExecutor
         try
         {
             var directory = Path.GetDirectoryName(saveContainersPath);
-            if (directory != null && !Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
             await _customConverter.SerializeToJsonFile(containerResolution, saveContainersPath);
         }

@@ -92,10 +92,10 @@ internal sealed class RequirementsResolution : IPipResolutionService
         DisposableFolder? envFolder = null;
         try
         {
-            // The disposable folder is created only after the venv command succeeds; if that
-            // command throws, envFolder stays null and nothing is deleted.
-            await commandExecutor.CreateVirtualEnv(venvPath, requirementsFileDirectory);
+            // The disposable folder is made before the venv command, so a folder the failed
+            // command left behind is deleted too.
             envFolder = CreateEnvFolder(venvPath);
+            await commandExecutor.CreateVirtualEnv(venvPath, requirementsFileDirectory);
 
             var installationResult =
                 await TryToInstallDependencies(proxyEnvVars, commandExecutor, manifestFilePath, baseDirectory, venvPath);

@@ -63,8 +63,8 @@ internal sealed class SetupToolsResolution : IPipResolutionService
         DisposableFolder? envFolder = null;
         try
         {
-            await commandExecutor.CreateVirtualEnv(venvPath, projectDirectory);
             envFolder = new DisposableFolder(venvPath, _logger, _operatingSystemProvider, _fileSystem);
+            await commandExecutor.CreateVirtualEnv(venvPath, projectDirectory);
             await commandExecutor.InstallPipDependencyTreeModule(proxyEnvVars, venvPath, baseDirectory);
             var report = await commandExecutor.InstallProject(proxyEnvVars, pipAdditionalParameters!, projectDirectory, venvPath);
             // pip's report names what it installed; the project is the requested item.

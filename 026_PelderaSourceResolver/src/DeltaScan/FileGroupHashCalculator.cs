@@ -55,9 +55,8 @@ public sealed class FileGroupHashCalculator : IFileGroupHashCalculator
                 .Aggregate(sourceForHash, (seed, fingerprint) => seed.Append(fingerprint.Value));
         }
 
-        // ASCII encoding turns every non-ASCII character into '?', so paths that differ only in
-        // such characters hash the same.
-        var asciiBytesString = Encoding.ASCII.GetBytes(sourceForHash.ToString());
-        return asciiBytesString.CalculateSha(HashType.Sha256);
+        // UTF-8 keeps non-ASCII characters apart, and gives ASCII text the same bytes as ASCII.
+        var utf8Bytes = Encoding.UTF8.GetBytes(sourceForHash.ToString());
+        return utf8Bytes.CalculateSha(HashType.Sha256);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Abstractions;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Autofac;
 using Peldera.Infra;
@@ -22,6 +23,10 @@ namespace Peldera.SourceResolver.DependenciesResolution;
 
 public sealed class DependencyResolvingService : IDependencyResolvingService
 {
+    // "test" that begins a word of the path, as in "test/", "tests/", "requirements-test.txt" or
+    // "UnitTests/", and not the letters inside a longer word such as "latest" or "contest".
+    private static readonly Regex TestManifestPathRegex = new("(?<![A-Za-z])[Tt][Ee][Ss][Tt]|(?<=[a-z])Test", RegexOptions.Compiled);
+
     private readonly IProjectContext _context;
     private readonly IExtendedLogger _logger;
     private readonly IComponentContext _componentContext;
@@ -48,10 +53,10 @@ public sealed class DependencyResolvingService : IDependencyResolvingService
 
     public async Task<PackageManagerResolutionResults> ResolveDependenciesConfig(ManifestResolvingConfiguration config)
     {
-        // The test filter is a plain substring match on the relative path, so any path containing
-        // "test" in any case, such as "contest/pom.xml", is skipped when IgnoreTestDependencies is
-        // set. Explicitly ignored manifests are skipped regardless of that flag.
-        if (config.IsIgnored || (config.ManifestFileRelativePath.Contains("test", StringComparison.CurrentCultureIgnoreCase) && _scanArguments.IgnoreTestDependencies))
+        // A test manifest, such as "test/pom.xml" but not "contest/pom.xml", is skipped when
+        // IgnoreTestDependencies is set. Explicitly ignored manifests are skipped regardless of
+        // that flag.
+        if (config.IsIgnored || (IsTestManifest(config.ManifestFileRelativePath) && _scanArguments.IgnoreTestDependencies))
         {
             // Skipped manifests still produce one result with status FiltersDependencies, so every
             // manifest shows up in the output with a reason.
@@ -62,6 +67,8 @@ public sealed class DependencyResolvingService : IDependencyResolvingService
 
         return new PackageManagerResolutionResults(packageManagerResolutionResults);
     }
+
+    internal static bool IsTestManifest(string manifestFileRelativePath) => TestManifestPathRegex.IsMatch(manifestFileRelativePath);
 
     private IDependencyResolver? GetMatchingDependencyResolver(ManifestResolvingConfiguration config)
     {

@@ -172,9 +172,9 @@ public sealed class ResolutionResultsAggregator : IResolutionResultsAggregator
                     dependencyResolutionResult.RemoveAllDependencies(d => d.IsProvidedDependency && !productionPackages.Contains((d.Id.Name, d.Id.Version)));
                 }
 
-                // Any manifest whose path contains "test" in any casing, in a directory or file
+                // A manifest whose path has a word beginning with "test", in a directory or file
                 // name, is treated as a test manifest.
-                if (dependencyResolutionResult.PackageManagerFile.Contains("test", StringComparison.InvariantCultureIgnoreCase))
+                if (DependencyResolvingService.IsTestManifest(dependencyResolutionResult.PackageManagerFile))
                 {
                     if (scanArguments.IgnoreTestDependencies)
                     {

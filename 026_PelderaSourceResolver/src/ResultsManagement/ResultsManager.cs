@@ -111,11 +111,11 @@ public sealed class ResultsManager : IResultsManager
         {
             try
             {
-                var resultFileStream = await _storageClient.GetObjectAsync(directoryPathBucket);
+                await using var resultFileStream = await _storageClient.GetObjectAsync(directoryPathBucket);
                 // An empty object returns null without retrying.
                 if (resultFileStream.Length > 0)
                 {
-                    var archive = new ZipArchive(resultFileStream, ZipArchiveMode.Read);
+                    using var archive = new ZipArchive(resultFileStream, ZipArchiveMode.Read);
                     // The entry is matched by name suffix, case-insensitive, which covers the
                     // ".dormevia-results.json" name written by CreateResultsZipFileBytes.
                     var resultFile = archive.Entries.FirstOrDefault(e => e.FullName.EndsWith(".dormevia-results.json", StringComparison.OrdinalIgnoreCase));
@@ -124,7 +124,7 @@ public sealed class ResultsManager : IResultsManager
                         return null;
                     }
 
-                    var jsonContentStream = resultFile.Open();
+                    await using var jsonContentStream = resultFile.Open();
                     var scanResult = _customConverter.DeserializeFromStream<Results>(jsonContentStream);
 
                     return scanResult.DependencyResolutionResults;
@@ -186,12 +186,11 @@ public sealed class ResultsManager : IResultsManager
             try
             {
                 await _storageClient.UploadFileAsync(resultFilePath, directoryPathBucket);
-                // The temp file is deleted right after the upload succeeds; if URL generation then
-                // fails, the retry uploads a file that is already gone and fails until attempts
-                // run out.
-                _fileSystem.File.Delete(resultFilePath);
                 // The returned link expires after UrlValidityPeriodInMinutes from storage config.
                 var downloadUrl = await _preSignedUrlGenerator.GenerateDownloadUrlAsync(directoryPathBucket, TimeSpan.FromMinutes(_storageConfig.UrlValidityPeriodInMinutes));
+                // The temp file is deleted only once the link is made, so a retry after a failed
+                // link still has the file to upload.
+                _fileSystem.File.Delete(resultFilePath);
 
                 return downloadUrl.AbsoluteUri;
             }

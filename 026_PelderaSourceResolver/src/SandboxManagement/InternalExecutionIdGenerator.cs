@@ -2,7 +2,8 @@ namespace Peldera.SourceResolver.SandboxManagement;
 
 public static class InternalExecutionIdGenerator
 {
-    private static readonly Random Random = new Random();
+    // The shared instance is safe to use from several threads at once.
+    private static readonly Random Random = System.Random.Shared;
 
     public static string GenerateInternalExecutionId()
     {

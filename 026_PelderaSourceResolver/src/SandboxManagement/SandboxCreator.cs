@@ -126,6 +126,10 @@ public class SandboxCreator : ISandboxCreator
         {
             _logger.Error("Failed to create package manager sandbox", ex);
         }
+        finally
+        {
+            _fileSystem.DeleteFile(templateFilePath, _logger);
+        }
 
         return resourceName;
     }

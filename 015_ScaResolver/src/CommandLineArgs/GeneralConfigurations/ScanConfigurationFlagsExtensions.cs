@@ -8,7 +8,8 @@ public static class ScanConfigurationFlagsExtensions
     public static void HandleScanConfigurationFlags(this IScanConfigurationFlags flags,
         ScaResolverConfiguration result, IScaResolverConfiguration file)
     {
-        result.ScanPath = flags.ScanPath.Or(file.ScanPath).ThrowIfNull(nameof(result.ScanPath));
+        // Made absolute, as the resolvers join it with paths of their own.
+        result.ScanPath = Path.GetFullPath(flags.ScanPath.Or(file.ScanPath).ThrowIfNull(nameof(result.ScanPath)));
         result.ExcludePatterns = flags.ExcludePatterns.Or(file.ExcludePatterns);
         result.OverrideDefaultExcludes = flags.OverrideDefaultExcludes.Or(file.OverrideDefaultExcludes, false);
         result.IgnoreDevDependencies = flags.IgnoreDevDependencies.Or(file.IgnoreDevDependencies, false);

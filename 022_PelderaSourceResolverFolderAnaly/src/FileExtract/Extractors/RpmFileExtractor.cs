@@ -51,10 +51,8 @@ public sealed class RpmFileExtractor : BaseFileExtractor
 				if (!destination.StartsWith(rootWithSep))
 					throw new InvalidOperationException($"Entry path escapes extraction root: {entry.Name}");
 
-				// Uses the static Directory and Path rather than the injected file system, so this
-				// step touches the real disk even under a mock.
-				Directory.CreateDirectory(
-					Path.GetDirectoryName(destination) ?? string.Empty);
+				_fileSystem.Directory.CreateDirectory(
+					_fileSystem.Path.GetDirectoryName(destination) ?? string.Empty);
 
 				await using var output = _fileSystem.File.Create(destination);
 

@@ -42,8 +42,7 @@ public sealed class ZipFileExtractor : BaseFileExtractor
 				var destination = _fileSystem.Path.GetFullPath(
 					_fileSystem.Path.Combine(root, entry.Name));
 
-				// Compared ignoring case here, unlike the tar and RPM extractors.
-				if (!destination.StartsWith(rootWithSep, StringComparison.OrdinalIgnoreCase))
+				if (!destination.StartsWith(rootWithSep, StringComparison.Ordinal))
 					throw new InvalidOperationException($"Entry path escapes extraction root: {entry.Name}");
 
 				if (entry.IsDirectory)

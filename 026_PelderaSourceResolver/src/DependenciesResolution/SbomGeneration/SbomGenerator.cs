@@ -70,7 +70,7 @@ public class SbomGenerator : ISbomGenerator
     private SbomMetadata GenerateSbomMetadata()
     {
         // Formats as UTC with a literal Z suffix and whole seconds.
-        var timestamp = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+        var timestamp = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
         var tools = new SbomTools
             { Components = [new() { Name = "SCA Resolver", Version = _scanArguments.ScaResolverVersion, Type = "application" }] };
         // BomRef equals the project name so the root entry in the dependency list can refer to it
@@ -133,16 +133,15 @@ public class SbomGenerator : ISbomGenerator
             // later one adds its file as another evidence method.
             if (uniqueBinaryComponents.TryGetValue(component.Purl, out var existing))
             {
-                // Reads only the first method because a later duplicate still holds just its own
-                // first path, though a match listing several files would add only one.
-                var value = component.Evidence.Identity.First().Methods.First().Value;
-                existing.Evidence.Identity.First().Methods
-                    .Add(new SbomMethod
-                    {
-                        Technique = "hash-comparison",
-                        Confidence = 1,
-                        Value = value
-                    }); // Keep track of all generating files for this purl
+                // Every file of the later duplicate is added, as it may list several.
+                foreach (var value in component.Evidence.Identity.First().Methods.Select(m => m.Value))
+                    existing.Evidence.Identity.First().Methods
+                        .Add(new SbomMethod
+                        {
+                            Technique = "hash-comparison",
+                            Confidence = 1,
+                            Value = value
+                        }); // Keep track of all generating files for this purl
             }
             else
             {

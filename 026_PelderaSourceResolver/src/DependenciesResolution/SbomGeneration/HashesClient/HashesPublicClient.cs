@@ -70,6 +70,8 @@ public class HashesPublicClient : IHashesPublicClient
                     // response, so the status code prints empty in that case.
                     logger.Warning($"Request failed with {result.Result?.StatusCode}. " +
                                    $"Waiting {timeSpan} before next retry. Retry attempt {retryCount}.");
+                    // The failed response is not used again.
+                    result.Result?.Dispose();
                 });
     }
 
@@ -84,10 +86,11 @@ public class HashesPublicClient : IHashesPublicClient
         // The local source lets one failed batch stop all the others; the linked token also reacts
         // to the scan's timeout and external cancellation.
         using var cts = new CancellationTokenSource();
-        var ct = CancellationTokenSource.CreateLinkedTokenSource(
+        using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(
             cts.Token,
             _cancellationTokenContext.TimeoutCancellationToken,
-            _cancellationTokenContext.ExternalCancellationToken).Token;
+            _cancellationTokenContext.ExternalCancellationToken);
+        var ct = linkedCts.Token;
         
         var results = new ConcurrentBag<MatchingResultDto>();
 
@@ -143,7 +146,7 @@ public class HashesPublicClient : IHashesPublicClient
             }).ToList()
         });
 
-        var response = await _retryPolicy.ExecuteAsync(retryCt =>
+        using var response = await _retryPolicy.ExecuteAsync(retryCt =>
             ExecutePostAsync(resource, request, retryCt), ct);
         
         // Reached only when all retries still ended in a non-success status; this cancels the
