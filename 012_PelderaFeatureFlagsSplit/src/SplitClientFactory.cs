@@ -49,6 +49,10 @@ namespace Peldera.FeatureFlags.Split
                 
                 ConfigurationOptions options = this.ConfigureFeatureFlagsMode();
 
+                // A client left by an initialization that failed is destroyed before it is
+                // replaced, and the attempts are counted afresh.
+                _splitClient?.Destroy();
+                _numberOfAttempts = 1;
                 var factory = new SplitFactory(_featureFlagsConfiguration.FeatureFlagsApiKey!, options);
                 _splitClient = factory.Client();
                 // Runs one wait plus up to the configured number of retries, pausing 200 ms times
@@ -56,8 +60,6 @@ namespace Peldera.FeatureFlags.Split
                 Policy.Handle<Exception>()
                     .WaitAndRetry(_featureFlagsConfiguration.FeatureFlagsInitializationRetries, retryAttempt => TimeSpan.FromMilliseconds(200 * retryAttempt), (exception, _) =>
                     {
-                        // The counter is never reset, so a later initialization after Dispose
-                        // carries on from the old count.
                         if(_numberOfAttempts == Convert.ToInt32(_featureFlagsConfiguration.FeatureFlagsInitializationRetries))
                         {
                             _extendedLogger.Error($"Failure initialize split.io after {_numberOfAttempts} {GetTryWord(_numberOfAttempts)}", exception, null);

@@ -32,6 +32,7 @@ namespace Peldera.SourceResolver.GitHubClientBalancer
         
         public void CreateClients(IHttpClient httpClient)
         {
+            var clientsBefore = Clients.Count;
             try
             {
                 if (!string.IsNullOrEmpty(_configuration.GithubToken))
@@ -61,9 +62,11 @@ namespace Peldera.SourceResolver.GitHubClientBalancer
                 _logger.Info("ClientBalancer - Default client successfully initialized.");
                 Clients.Add(new GithubServiceClient(httpClient));
             }
-            catch
+            catch (Exception e)
             {
-                _logger.Warning("ClientBalancer - An error occurred while initializing the clients");
+                // The token clients added before the failure are dropped with the bad setting.
+                _logger.Warning("ClientBalancer - An error occurred while initializing the clients", e);
+                Clients.RemoveRange(clientsBefore, Clients.Count - clientsBefore);
                 Clients.Add(new GithubServiceClient(httpClient));
             }
         }

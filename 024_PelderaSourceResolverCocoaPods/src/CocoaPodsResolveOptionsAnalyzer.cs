@@ -85,12 +85,12 @@ public sealed class CocoaPodsResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 if(manifestFileDirectory == null)
                     continue;
 
-                // Two manifests in one folder, such as Podfile and Podfile.lock, add the same
-                // .podspec files twice.
+                // Two manifests in one folder, such as Podfile and Podfile.lock, find the same
+                // .podspec files; each is added once.
                 var configurationFiles = GetConfigurationFilesRelativePaths(baseDirectory, manifestFileDirectory);
                 if (!configurationFiles.IsNullOrEmpty())
                 {
-                    dependencyResolutionConfiguration.ConfigurationFiles.AddRange(configurationFiles);
+                    dependencyResolutionConfiguration.ConfigurationFiles.AddRange(configurationFiles.Except(dependencyResolutionConfiguration.ConfigurationFiles).ToList());
                 }
             }
             catch (Exception e)

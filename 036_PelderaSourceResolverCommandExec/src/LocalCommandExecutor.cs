@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Text.RegularExpressions;
 using Peldera.CommandLineExecution.Abstractions;
 
@@ -16,19 +15,11 @@ public sealed class LocalCommandExecutor : ICommandExecutor
 
     public Task<CommandResult> ExecuteCommand(CommandRequest request, CommandExecutionTimeout? timeout = null)
     {
-        // The service starts the child with an empty environment: hand it ours, overridden by the request's.
-        var environment = Environment.GetEnvironmentVariables().Cast<DictionaryEntry>()
-            .ToDictionary(entry => (string)entry.Key, entry => entry.Value as string ?? string.Empty);
-        foreach (var (key, value) in request.EnvironmentVariables)
-        {
-            environment[key] = value;
-        }
-
         // The service wraps the command in double quotes unescaped, so escape quotes (and the backslashes before them).
         var command = Regex.Replace(Regex.Replace(request.Command, @"(\\*)""", "$1$1\\\""), @"(\\+)$", "$1$1");
         return Task.Run(() =>
         {
-            var output = _commandLineService.ExecuteCommand(request.WorkingDirectory, command, true, environment);
+            var output = _commandLineService.ExecuteCommand(request.WorkingDirectory, command, true, request.EnvironmentVariables);
             return new CommandResult
             {
                 Success = output.ExitCode == 0,

@@ -42,5 +42,9 @@ public class LoggingTests
         var span = Assert.Single(stopped, a => a.DisplayName == "load-data");
         Assert.Same(root, span.Parent);
         Assert.Equal("CustomSpan", span.GetTagItem("span.type"));
+        // Every transaction started with no current activity comes from the one source.
+        var next = logger.StartTransaction("tx2");
+        logger.StopTransaction(next);
+        Assert.Same(root!.Source, next!.Source);
     }
 }

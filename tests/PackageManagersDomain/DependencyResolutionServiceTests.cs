@@ -48,6 +48,27 @@ public class DependencyResolutionServiceTests
         Assert.Empty(byName["Log"].Children);
     }
 
+    [Fact]
+    public void ANodeMarkedDirectJoinsTheDirectNodeOfTheSamePackageWithItsLinks()
+    {
+        var service = CreateService();
+        service.ResetDependencyResolution();
+        var app = Dependency("App", true);
+        var net = Dependency("Net", false);
+        service.AddDependency(app);
+        service.AddDependency(Dependency("Net", true));
+        service.AddChildDependency(app, net);
+        service.AddChildDependency(net, Dependency("Log", false));
+
+        service.MarkDependenciesAsDirect(d => d.Id.Name == "Net");
+
+        var byName = service.EndDependencyResolution().Dependencies.ToDictionary(d => d.Id.Name);
+        Assert.Equal(["App", "Log", "Net"], byName.Keys.Order());
+        Assert.True(byName["Net"].IsDirect);
+        Assert.Equal(byName["Net"].Id, Assert.Single(byName["App"].Children));
+        Assert.Equal(byName["Log"].Id, Assert.Single(byName["Net"].Children));
+    }
+
     private sealed record Row(int Hierarchy, string Name, bool ShouldBeIgnored = false) : ITextTreeRow
     {
         public ResolvedDependencyV2 ToResolvedDependencyV2(bool isDirect) => Dependency(Name, isDirect);

@@ -140,9 +140,8 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
         foreach (DependencyNode dependencyNode in _dependencyNodes.Values
                      .Where(dependencyNode => isDirectDependency(dependencyNode.ResolvedDependency)).ToList())
         {
-            // The hash includes IsDirect, so the node must be re-keyed after the flag changes;
-            // TryAdd keeps the existing node if the new key is already taken, and the changed node
-            // is then dropped.
+            // The hash includes IsDirect, so the node must be re-keyed after the flag changes; if
+            // the new key is already taken, the changed node is merged into the existing one.
             int currentHashCodeDependency = dependencyNode.ResolvedDependency.GetHashCodeIgnoringNodeId();
             dependencyNode.ResolvedDependency.IsDirect = true;
 
@@ -150,7 +149,8 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
                 dependencyNode.ResolvedDependency.GetHashCodeIgnoringNodeId();
 
             _dependencyNodes.Remove(currentHashCodeDependency);
-            _dependencyNodes.TryAdd(hashCodeDependency, dependencyNode);
+            if (!_dependencyNodes.TryAdd(hashCodeDependency, dependencyNode))
+                MergeNode(_dependencyNodes[hashCodeDependency], dependencyNode);
         }
     }
 
@@ -171,6 +171,20 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
         int hashCode = dependency.ResolvedDependency.GetHashCodeIgnoringNodeId();
 
         _dependencyNodes.Remove(currentHash);
-        _dependencyNodes.TryAdd(hashCode, dependency);
+        if (!_dependencyNodes.TryAdd(hashCode, dependency))
+            MergeNode(_dependencyNodes[hashCode], dependency);
+    }
+
+    /// <summary>
+    /// The existing node takes over the merged node's children and its parents' links.
+    /// </summary>
+    private void MergeNode(DependencyNode existingNode, DependencyNode mergedNode)
+    {
+        existingNode.Children.UnionWith(mergedNode.Children);
+        foreach (DependencyNode node in _dependencyNodes.Values)
+        {
+            if (node.Children.Remove(mergedNode.ResolvedDependency.Id.NodeId))
+                node.Children.Add(existingNode.ResolvedDependency.Id.NodeId);
+        }
     }
 } 

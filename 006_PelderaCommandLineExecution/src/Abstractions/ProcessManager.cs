@@ -58,14 +58,11 @@ public class ProcessManager : IProcessManager
 
     private void AddUserEnvironmentVariables(ProcessStartInfo startInfo, IDictionary<string, string>? environmentVariables)
     {
-        // The inherited environment is cleared, so the child gets only the given variables, not
-        // even PATH.
-        startInfo.EnvironmentVariables.Clear();
-                
+        // The child keeps the inherited environment, PATH included; a given variable overrides
+        // an inherited one of the same name.
         foreach (var (key, value) in environmentVariables ?? Enumerable.Empty<KeyValuePair<string, string>>())
         {
-            // Add throws on a duplicate key.
-            startInfo.EnvironmentVariables.Add(key, value);
+            startInfo.EnvironmentVariables[key] = value;
         }
     }
 }

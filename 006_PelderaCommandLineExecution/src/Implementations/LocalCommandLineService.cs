@@ -103,7 +103,7 @@ public class LocalCommandLineService : ICommandLineService
         sw.Start();
         var stdErr = string.Empty;
         
-        var process=_processManager.ExecuteProcess(
+        using var process=_processManager.ExecuteProcess(
             workingDirectory, 
             processName, 
             args, 
@@ -161,12 +161,11 @@ public class LocalCommandLineService : ICommandLineService
         try
         {
             // Output is appended to the temp file by the shell, so stdout is read back from the
-            // file instead of the pipe.
-            var processOutput = ExecuteCommand(workingDirectory, args + " >> " + tmp);
-            // On a nonzero exit the captured stdout is returned and the file is ignored.
-            return processOutput.ExitCode == 0
-                ? new ProcessOutput(File.ReadAllText(tmp), processOutput.Error, processOutput.ExitCode)
-                : processOutput;
+            // file instead of the pipe, whatever the exit code. The path is quoted, as it may hold
+            // spaces.
+            var quotedTmp = OperatingSystem.IsWindows() ? $"\"{tmp}\"" : $"'{tmp}'";
+            var processOutput = ExecuteCommand(workingDirectory, args + " >> " + quotedTmp);
+            return new ProcessOutput(File.ReadAllText(tmp), processOutput.Error, processOutput.ExitCode);
         }
         finally
         {

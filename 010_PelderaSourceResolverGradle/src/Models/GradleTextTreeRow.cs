@@ -321,7 +321,7 @@ public sealed class GradleTextTreeRow : IGradleTextTreeRow
 
         // For "project :name" lines there is no version part, so the module name becomes the
         // artifact id.
-        if (split.Length == 2 && split[0].EndsWith("project")) artifactId = split[1];
+        if (split.Length == 2 && split[0].TrimEnd().EndsWith("project")) artifactId = split[1];
     }
 
     private static string CleanVersion(string originalVersion)

@@ -54,14 +54,13 @@ public class NullStorageClient : IStorageClient
     }
 
     /// <summary>
-    /// Returns an empty metadata object, not null, so callers see Size 0 and an empty Key even
-    /// though no object exists.
+    /// Returns null, as for any object that does not exist.
     /// </summary>
     public Task<ObjectMetadata> GetObjectMetadataAsync(
         string relativePath,
         CancellationToken cancellationToken = default)
     {
-        return Task.FromResult(new ObjectMetadata());
+        return Task.FromResult<ObjectMetadata>(null);
     }
 
     /// <summary>

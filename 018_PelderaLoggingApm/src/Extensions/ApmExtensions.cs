@@ -14,6 +14,7 @@ namespace Peldera.Logging.Apm.Extensions;
 /// </summary>
 public static class ApmExtensions
 {
+    private static readonly ActivitySource ApmActivitySource = new("Peldera.Logging.Apm", "1.0.0");
 
     [Obsolete("Use AddTransactionTag method.")]
     public static ILogger AddTransactionLabel(this ILogger logger, string key, string value) => AddTransactionTag(logger, key, value);
@@ -288,9 +289,9 @@ public static class ApmExtensions
             ActivityContext.TryParse(tracingContext.TraceData, null, out parentContext);
         }
 
-        // Reuses the current source when one exists; otherwise a new source is created on each
-        // call, and it only yields an activity if a listener is subscribed to that name.
-        var activitySource = Activity.Current?.Source ?? new ActivitySource("Peldera.Logging.Apm", "1.0.0");
+        // Reuses the current source when one exists; otherwise the one shared source, which only
+        // yields an activity if a listener is subscribed to that name.
+        var activitySource = Activity.Current?.Source ?? ApmActivitySource;
         // A default context means no valid parent, so the activity starts a fresh trace or nests
         // under Activity.Current.
         var activity = parentContext != default
