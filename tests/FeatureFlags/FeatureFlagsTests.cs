@@ -9,6 +9,7 @@ using Xunit;
 
 namespace ScaResolver.Tests.FeatureFlags;
 
+[Collection("Environment")]
 public class FeatureFlagsTests
 {
     private sealed class ServiceRequest : ICurrentAuthenticationProvider, IRequestContextAccessor

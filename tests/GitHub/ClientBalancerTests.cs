@@ -9,6 +9,7 @@ using Xunit;
 
 namespace ScaResolver.Tests.GitHub;
 
+[Collection("Environment")]
 public class ClientBalancerTests
 {
     [Fact]
