@@ -174,7 +174,7 @@ public sealed class OfflineScanExecutor
         try
         {
             var directory = Path.GetDirectoryName(saveEvidencePath);
-            if (directory != null && !Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
             
             await _customConverter.SerializeToJsonFile(sourceResolverResult, saveEvidencePath);
@@ -197,7 +197,7 @@ public sealed class OfflineScanExecutor
         try
         {
             var directory = Path.GetDirectoryName(sastResultsFilePath);
-            if (directory != null && !Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
 
             File.WriteAllText(sastResultsFilePath, sastResult);
@@ -217,7 +217,7 @@ public sealed class OfflineScanExecutor
         try
         {
             var directory = Path.GetDirectoryName(saveContainersPath);
-            if (directory != null && !Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
             
             await _customConverter.SerializeToJsonFile(containerResolution, saveContainersPath);
@@ -238,7 +238,7 @@ public sealed class OfflineScanExecutor
         try
         {
             var directory = Path.GetDirectoryName(sbomFilePath);
-            if (directory != null && !Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
             
             await _customConverter.SerializeToJsonFile(result.SbomResult, sbomFilePath, true);
