@@ -44,12 +44,6 @@ public class GradleTests
             $"<version>{version}</version><packaging>pom</packaging><dependencies>{dependencyXml}</dependencies></project>");
     }
 
-    internal sealed class NoStoreScanFiles : IStoreScanFiles
-    {
-        public Task Store(string workingDirectory, IScanArguments scanArguments, IEnumerable<string> filesRelativePaths) =>
-            Task.CompletedTask;
-    }
-
     private void Write(string relativePath, string content)
     {
         var path = Path.Combine(_project, relativePath);

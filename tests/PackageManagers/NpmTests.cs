@@ -27,7 +27,7 @@ public class NpmTests
         builder.RegisterType<LocalCommandExecutor>().As<ICommandExecutor>();
         builder.RegisterLocalCommandLineService();
         builder.RegisterInstance(new TestLogger()).As<IExtendedLogger>();
-        builder.RegisterType<GradleTests.NoStoreScanFiles>().As<IStoreScanFiles>();
+        builder.RegisterType<NoStoreScanFiles>().As<IStoreScanFiles>();
         var container = builder.Build();
         container.Resolve<IScanArgumentsProvider>().SetScanArguments(new ScanArguments { ShouldResolvePartialResults = partialResults });
         return container;

@@ -109,7 +109,7 @@ public class PipTests
         builder.RegisterType<LocalCommandExecutor>().As<ICommandExecutor>();
         builder.RegisterInstance(new TestLogger()).As<IExtendedLogger>();
         builder.Register(_ => CancellationToken.None);
-        builder.RegisterType<GradleTests.NoStoreScanFiles>().As<IStoreScanFiles>();
+        builder.RegisterType<NoStoreScanFiles>().As<IStoreScanFiles>();
         return builder.Build();
     }
 
